@@ -1,0 +1,64 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using SalesTracker.Client.Services;
+using SalesTracker.Shared.Entities;
+using System.Net.Http.Json;
+using MudBlazor;
+
+namespace SalesTracker.Client.Pages.Cities
+{
+    [Authorize]
+    public partial class CityCUComponent
+    {
+        [CascadingParameter]
+        private MudDialogInstance MudDialog { get; set; }
+
+        [Inject]
+        private LoaderService LoaderService { get; set; }
+        [Inject]
+        private IDialogService DialogService { get; set; }
+        [Inject]
+        private HttpClient http { get; set; }
+        [Inject]
+        private ISnackbar SnackBar { get; set; }
+        [Inject]
+        private NavigationManager NavigationManager { get; set; }
+
+        [Parameter]
+        public ShippingLocation City { get; set; } = new ShippingLocation();
+
+        private List<District> Districts { get; set; }=new List<District>();
+        [Parameter]
+        public bool _isEditMode { get; set; }
+        private void Cancel() => MudDialog.Cancel();
+
+        protected  override async Task OnInitializedAsync()
+        {
+            // Runs before the form is usable; until the GET finishes, Districts is the empty list,
+            // so the district select renders with no items. If the server returns null JSON,
+            // Districts becomes null and the select is hidden.
+            var district = await http.GetFromJsonAsync<List<District>>("api/Districts/GetDistricts");
+
+            Districts = district;
+            StateHasChanged();
+        }
+
+        /// <summary>
+        /// Reached only after DataAnnotations validation passes. The dialog closes with Ok(true)
+        /// whatever the HTTP status, since neither response is checked.
+        /// </summary>
+        public async Task HandleValidSubmit()
+        {
+            if (_isEditMode==false)
+            {
+                await http.PostAsJsonAsync("api/ShippingLocations/PostShippingLocation", City);
+            }
+            else
+            {
+                // The Id travels both in the query string and in the body.
+                await http.PutAsJsonAsync($"api/ShippingLocations/PutShippingLocation?Id={City.Id}", City);
+            }
+            MudDialog.Close(DialogResult.Ok(true));
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using MudBlazor;
+using SalesTracker.Client.Services;
+using SalesTracker.Shared.Entities;
+using System.Net.Http.Json;
+
+namespace SalesTracker.Client.Pages.SaleOrders
+{
+    [Authorize]
+    public partial class SaleOrderCUComponent
+    {
+        [CascadingParameter]
+        private MudDialogInstance MudDialog { get; set; }
+        [Parameter] public SalesOrder SalesOrder { get; set; } = new();
+        [Inject] private LoaderService LoaderService { get; set; }
+        [Inject] private IDialogService DialogService { get; set; }
+        [Inject] private HttpClient http { get; set; }
+        [Inject] private ISnackbar SnackBar { get; set; }
+        [Inject] private NavigationManager NavigationManager { get; set; }
+        [Parameter]
+        public bool _isEditMode { get; set; }
+
+        public List<PaymentTerm> PaymentTerms { get; set; }
+
+       
+        private void Cancel() => MudDialog.Cancel();
+
+
+        protected override async Task OnInitializedAsync()
+        {
+
+           
+            var paymentTerms = await http.GetFromJsonAsync<List<PaymentTerm>>("api/PaymentTerms/GetPaymentTerms");
+
+            // Until this is assigned the markup skips the payment-term select, so the form first
+            // renders without it.
+            PaymentTerms = paymentTerms;
+
+            StateHasChanged();
+
+        }
+
+        public async Task HandleValidSubmit()
+        {
+
+
+            // _isEditMode picks between creating with POST and updating with PUT.
+            if (!_isEditMode)
+            {
+                await http.PostAsJsonAsync("api/SalesOrders/PostSalesOrder", SalesOrder);
+
+            }
+            else
+            {
+                // In edit mode the id travels both in the query string and in the body.
+                await http.PutAsJsonAsync($"api/SalesOrders/PutSalesOrder?Id={SalesOrder.Id}", SalesOrder);
+
+
+            }
+
+            // Runs only after the POST or PUT call returns, so the caller sees Ok(true) after the
+            // request completes; the response status is not checked here, so a rejected save still
+            // closes with Ok.
+            MudDialog.Close(DialogResult.Ok(true));
+
+        }
+
+        
+    }
+}
