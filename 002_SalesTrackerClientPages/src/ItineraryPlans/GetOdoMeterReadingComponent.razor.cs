@@ -7,7 +7,6 @@ using Microsoft.JSInterop;
 using MudBlazor;
 using SalesTracker.Client.Services;
 using SalesTracker.Client.Pages.ItineraryPlans;
-using SalesTracker.Shared.Models;
 using System.Linq.Expressions;
 using System.Net.Http.Json;
 

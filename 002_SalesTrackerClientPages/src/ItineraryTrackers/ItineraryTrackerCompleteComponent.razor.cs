@@ -6,9 +6,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MudBlazor;
-using SalesTracker.Client.Dialog;
-using SalesTracker.Client.Pages.CarPlan;
-using SalesTracker.Client.Pages.Employee;
 using SalesTracker.Client.Pages.ProductCategories;
 using SalesTracker.Client.Services;
 using SalesTracker.Shared.Dto;
@@ -16,7 +13,6 @@ using SalesTracker.Shared.Entities;
 using System.Linq.Expressions;
 using System.Net.Http.Json;
 using System.Text.Json;
-using static MudBlazor.CategoryTypes;
 using Task = System.Threading.Tasks.Task;
 
 namespace SalesTracker.Client.Pages.ItineraryTrackers

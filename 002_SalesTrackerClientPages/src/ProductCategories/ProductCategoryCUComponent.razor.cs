@@ -6,8 +6,6 @@ using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using SalesTracker.Client.Services;
 using SalesTracker.Shared.Entities;
-using SalesTracker.Shared.Extensions;
-using SalesTracker.Shared.ViewModels;
 using System.Linq.Expressions;
 using System.Net.Http.Json;
 using System.Text.Json;

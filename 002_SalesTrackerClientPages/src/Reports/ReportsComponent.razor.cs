@@ -4,13 +4,9 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MudBlazor;
-using SalesTracker.Client.Components.Dialogs;
-using SalesTracker.Client.Concretes;
-using SalesTracker.Client.Pages.SalesOrders;
 using SalesTracker.Client.Providers;
 using SalesTracker.Client.Services;
 using SalesTracker.Shared.Entities;
-using SalesTracker.Shared.Pagination;
 using System.Linq;
 using System.Net.Http.Json;
 using System.Security.Claims;
@@ -178,7 +174,7 @@ namespace SalesTracker.Client.Pages.Reports
 
         private static void AddChip(RenderTreeBuilder builder, int sequence, Color color, string text)
         {
-            builder.OpenComponent<MudChip>(sequence);
+            builder.OpenComponent<MudChip<string>>(sequence);
             builder.AddComponentParameter(sequence + 1, "Color", color);
             builder.AddAttribute(sequence + 2, "ChildContent", (RenderFragment)(chip => chip.AddContent(0, text)));
             builder.CloseComponent();

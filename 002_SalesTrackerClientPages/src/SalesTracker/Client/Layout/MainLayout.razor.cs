@@ -32,7 +32,7 @@ namespace SalesTracker.Client.Layout
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // The theme, dialog and snackbar providers are rendered once here, beside the layout.
+            // The theme, dialog, snackbar and popover providers are rendered once here, beside the layout.
             // Every page that uses this layout can then open dialogs and snackbars through the
             // injected services.
             builder.OpenComponent<MudThemeProvider>(0);
@@ -48,6 +48,8 @@ namespace SalesTracker.Client.Layout
             builder.CloseComponent();
             builder.AddMarkupContent(6, "\r\n");
             builder.OpenComponent<MudSnackbarProvider>(7);
+            builder.CloseComponent();
+            builder.OpenComponent<MudPopoverProvider>(73);
             builder.CloseComponent();
             builder.AddMarkupContent(8, "\r\n\r\n");
 
