@@ -13,7 +13,7 @@ namespace SalesTracker.Tests
         public ProductSub ProductSub { get; } = new() { Label = "1L", Product = new Product { Name = "Milk", ProductCategory = new ProductCategory { Category = "Dairy" } } };
         public ProductBrand Brand { get; } = new() { Brand = "Fresh" };
         public PaymentTerm PaymentTerm { get; } = new() { Term = "30 days" };
-        public ItineraryPlan Plan { get; } = new() { ItineraryName = "Test plan", PlanDate = DateTime.Today };
+        public ItineraryPlan Plan { get; } = new() { ItineraryName = "Plan " + Guid.NewGuid().ToString("N")[..8], PlanDate = DateTime.Today };
         public ItineraryTracker Tracker { get; private set; }
         public SalesOrder Order { get; private set; }
         public SalesOrderItem Item { get; private set; }

@@ -134,7 +134,7 @@ namespace SalesTracker.Client.Pages.Cities
                                     countryPanels.AddComponentParameter(40, "Text", country.CountryName);
                                     // Country panels start expanded. Province and district panels
                                     // use the default collapsed state.
-                                    countryPanels.AddComponentParameter(41, "IsExpanded", true);
+                                    countryPanels.AddComponentParameter(41, "Expanded", true);
                                     countryPanels.AddAttribute(42, "ChildContent", (RenderFragment)(countryPanel =>
                                     {
                                         countryPanel.OpenComponent<MudExpansionPanels>(43);

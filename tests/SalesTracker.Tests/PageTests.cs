@@ -1,0 +1,249 @@
+using System.Net.Http.Json;
+using SalesTracker.Client.Pages.Branches;
+using SalesTracker.Client.Pages.Cities;
+using SalesTracker.Client.Pages.CustomerTypes;
+using SalesTracker.Client.Pages.Customers;
+using SalesTracker.Client.Pages.ItineraryPlans;
+using SalesTracker.Client.Pages.ProductBrands;
+using SalesTracker.Client.Pages.ProductCategories;
+using SalesTracker.Client.Pages.ProductSubs;
+using SalesTracker.Client.Pages.Products;
+using SalesTracker.Client.Pages.Reports;
+using SalesTracker.Client.Pages.SaleOrderItems;
+using SalesTracker.Client.Pages.SaleOrders;
+using SalesTracker.Client.Pages.StocksStatus;
+using SalesTracker.Shared.Dto;
+using SalesTracker.Shared.Entities;
+
+namespace SalesTracker.Tests
+{
+    /// <summary>
+    /// Each page against the in-process server: a record made through its form or dialog shows up
+    /// in its list.
+    /// </summary>
+    [Collection(nameof(ServerCollection))]
+    public class PageTests
+    {
+        private readonly ServerFixture _server;
+        private readonly string _name = Guid.NewGuid().ToString("N")[..8];
+
+        public PageTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public async Task Customer_type_form_refuses_an_empty_type_then_adds_one()
+        {
+            await using var context = _server.CreatePageContext();
+            var page = context.Render<CustomerTypeComponent>();
+            page.Press("New");
+            page.WaitForElement("form");
+
+            page.Find("form").Submit();
+            page.WaitForAssertion(() => Assert.Contains("The Type field is required.", page.Markup));
+
+            page.Type("Type", _name);
+            page.Find("form").Submit();
+            page.WaitForAssertion(() => Assert.Contains(_name, page.TableText()));
+        }
+
+        [Fact]
+        public async Task Customer_form_adds_a_customer_of_a_type()
+        {
+            var type = await _server.PostAsync("api/CustomerTypes/PostCustomerType", new CustomerType { Type = "Type " + _name });
+            await using var context = _server.CreatePageContext();
+            var page = context.Render<CustomerComponent>();
+            page.Press("New Customer");
+            page.WaitForElement("form");
+
+            page.Type("Name", _name);
+            page.WaitForState(() => page.FindComponents<MudSelectItem<Guid?>>().Count > 0);
+            await page.Pick("Customer Type", (Guid?)type.Id);
+            page.Find("form").Submit();
+
+            page.WaitForAssertion(() => Assert.Contains($"{_name}Type{_name}", page.TableText()));
+        }
+
+        [Fact]
+        public async Task Branch_form_adds_a_branch_of_a_customer_in_a_city()
+        {
+            var data = TestData.Create(_server);
+            await using var context = _server.CreatePageContext();
+            var page = context.Render<BranchComponent>();
+            page.Press("New Branch");
+            page.WaitForElement("form");
+
+            page.WaitForState(() => page.FindComponents<MudSelectItem<Guid?>>().Count > 0);
+            await page.Pick("Customer", data.Branch.CustomerId);
+            await page.Pick("City", data.Branch.ShippingLocationId);
+            page.Type("Branch Name", _name);
+            page.Find("form").Submit();
+
+            page.WaitForAssertion(() => Assert.Contains($"CornerShopRetail{_name}TestCity", page.TableText()));
+        }
+
+        [Fact]
+        public async Task City_dialog_adds_a_city_under_its_district()
+        {
+            var colombo = new Guid("00000000-0000-0000-0000-000000000003");
+            await using var context = _server.CreatePageContext();
+            var dialogs = context.Render<MudDialogProvider>();
+            var page = context.Render<LocationComponent>();
+            page.Press("New City");
+            dialogs.WaitForElement("form");
+
+            dialogs.WaitForState(() => dialogs.FindComponents<MudSelectItem<Guid?>>().Count > 0);
+            await dialogs.Pick("District", (Guid?)colombo);
+            dialogs.Type("City", _name);
+            dialogs.Find("form").Submit();
+
+            page.WaitForAssertion(() => Assert.Contains(page.Instance.Countries.Single().Provinces.SelectMany(p => p.Districts),
+                d => d.Id == colombo && d.ShippingLocations.Any(c => c.City == _name)));
+        }
+
+        [Fact]
+        public async Task Category_product_sub_product_and_brand_dialogs_add_their_records()
+        {
+            await using var context = _server.CreatePageContext();
+            var dialogs = context.Render<MudDialogProvider>();
+
+            var categories = context.Render<ProductCategoryComponent>();
+            categories.Press("New");
+            dialogs.WaitForElement("form");
+            dialogs.Type("Product Category", "Category " + _name);
+            dialogs.Find("form").Submit();
+            categories.WaitForAssertion(() => Assert.Contains("Category" + _name, categories.TableText()));
+            var category = (await _server.CreateClient().GetFromJsonAsync<List<ProductCategory>>("api/ProductCategories/GetProductCategories")).Single(x => x.Category == "Category " + _name);
+
+            var products = context.Render<ProductComponent>();
+            products.Press("New");
+            dialogs.WaitForElement("form");
+            dialogs.WaitForState(() => dialogs.FindComponents<MudSelectItem<Guid?>>().Count > 0);
+            await dialogs.Pick("Product Category", (Guid?)category.Id);
+            dialogs.Type("Product Name", "Product " + _name);
+            dialogs.Find("form").Submit();
+            products.WaitForAssertion(() => Assert.Contains($"Product{_name}Category{_name}", products.TableText()));
+            var product = (await _server.CreateClient().GetFromJsonAsync<List<Product>>("api/Products/GetProducts")).Single(x => x.Name == "Product " + _name);
+
+            var subs = context.Render<ProductSubComponent>();
+            subs.Press("New");
+            dialogs.WaitForElement("form");
+            dialogs.WaitForState(() => dialogs.FindComponents<MudSelectItem<Guid?>>().Count > 0);
+            await dialogs.Pick("Product", (Guid?)product.Id);
+            dialogs.Type("Product Label", "Label " + _name);
+            dialogs.Find("form").Submit();
+            subs.WaitForAssertion(() => Assert.Contains($"Label{_name}Product{_name}Category{_name}", subs.TableText()));
+
+            var brands = context.Render<ProductBrandComponent>();
+            brands.Press("New");
+            dialogs.WaitForElement("form");
+            dialogs.Type("Product Brand", "Brand " + _name);
+            dialogs.Find("form").Submit();
+            brands.WaitForAssertion(() => Assert.Contains("Brand" + _name, brands.TableText()));
+        }
+
+        [Fact]
+        public async Task Plan_is_added_assigned_and_its_trip_started_with_reading_and_position()
+        {
+            await using var context = _server.CreatePageContext();
+            context.JSInterop.Setup<GeoLocationDto>("getGeoLocation").SetResult(new GeoLocationDto { Latitude = 6.5, Longitude = 79.75 });
+            var dialogs = context.Render<MudDialogProvider>();
+            var page = context.Render<ItineraryPlanComponent>();
+            page.WaitForState(() => page.Instance.ItineraryPlans != null);
+            page.Press("New Plan");
+            page.WaitForElement("form");
+            page.Type("Itinerary Name", _name);
+            page.Find("form").Submit();
+            page.WaitForAssertion(() => Assert.Contains(_name, page.TableText()));
+
+            var row = page.FindComponents<MudTr>().Single(x => x.Markup.Contains(_name));
+            var admin = page.Instance.Users.Single(x => x.UserName == "admin");
+            await row.Pick<Guid?>(null, admin.Id);
+            page.WaitForAssertion(() => Assert.Contains("Pending", page.FindAll("tr").Single(x => x.TextContent.Contains(_name)).TextContent));
+
+            page.FindAll("tr").Single(x => x.TextContent.Contains(_name)).QuerySelector("button[title='Start Trip']")!.Click();
+            dialogs.Number("Odometer Reading", 1200);
+            dialogs.Find("form").Submit();
+
+            page.WaitForAssertion(() => Assert.Contains("On Going", page.FindAll("tr").Single(x => x.TextContent.Contains(_name)).TextContent));
+            var plan = page.Instance.ItineraryPlans.Single(x => x.ItineraryName == _name);
+            Assert.Equal((admin.Id, 1200, "6.5,79.75"), (plan.AssigneeId.Value, plan.StartOdometerReading.Value, plan.StartLatLng));
+        }
+
+        [Fact]
+        public async Task Sales_order_dialog_adds_an_order_with_a_payment_term_to_the_visit()
+        {
+            var data = TestData.Create(_server);
+            var term = await _server.PostAsync("api/PaymentTerms/PostPaymentTerm", new PaymentTerm { Term = _name });
+            await using var context = _server.CreatePageContext();
+            var dialogs = context.Render<MudDialogProvider>();
+            var page = context.Render<SaleOrderComponent>(p => p.Add(x => x.ItineraryTrackerId, data.Tracker.Id));
+            page.Press("New");
+            dialogs.WaitForElement("form");
+
+            dialogs.WaitForState(() => dialogs.FindComponents<MudSelectItem<Guid?>>().Count > 0);
+            await dialogs.Pick("Payment Terms", (Guid?)term.Id);
+            dialogs.Number("Negotiated Margin", 12.5);
+            dialogs.Find("form").Submit();
+
+            page.WaitForAssertion(() => Assert.Contains($"{_name}12.5", page.TableText()));
+        }
+
+        [Fact]
+        public async Task Sales_order_item_dialog_adds_an_item_to_the_order()
+        {
+            var data = TestData.Create(_server);
+            var sub = await _server.PostAsync("api/ProductSubs/PostProductSub", new ProductSub { Label = _name, ProductId = data.ProductSub.ProductId });
+            await using var context = _server.CreatePageContext();
+            var dialogs = context.Render<MudDialogProvider>();
+            var page = context.Render<SaleOrderItemComponent>(p => p.Add(x => x.SalesOrderId, data.Order.Id));
+            page.Press("New");
+            dialogs.WaitForElement("form");
+
+            dialogs.WaitForState(() => dialogs.FindComponents<MudSelectItem<Guid?>>().Count > 0);
+            await dialogs.Pick("Product", (Guid?)sub.Id);
+            dialogs.Number("Order Quantity", 7);
+            dialogs.Find("form").Submit();
+
+            page.WaitForAssertion(() => Assert.Contains($"Milk{_name}7", page.TableText()));
+        }
+
+        [Fact]
+        public async Task Stock_status_dialog_adds_a_stock_row_to_the_visit()
+        {
+            var data = TestData.Create(_server);
+            var brand = await _server.PostAsync("api/ProductBrands/PostProductBrand", new ProductBrand { Brand = _name });
+            await using var context = _server.CreatePageContext();
+            var dialogs = context.Render<MudDialogProvider>();
+            var page = context.Render<StockStatusComponent>(p => p.Add(x => x.ItineraryTrackerId, data.Tracker.Id));
+            page.Press("New");
+            dialogs.WaitForElement("form");
+
+            dialogs.WaitForState(() => dialogs.FindComponents<MudSelectItem<Guid?>>().Count > 0);
+            await dialogs.Pick("Product Brand", (Guid?)brand.Id);
+            await dialogs.Pick("Product", data.Stock.ProductSubId);
+            dialogs.Number("Shelf Qty", 11);
+            dialogs.Number("Mini Store Qty", 6);
+            dialogs.Find("form").Submit();
+
+            page.WaitForAssertion(() => Assert.Contains($"{_name}Milk1L116", page.TableText()));
+        }
+
+        [Fact]
+        public async Task Report_shows_each_plan_with_its_visits_orders_items_and_stock()
+        {
+            var data = TestData.Create(_server);
+            await using var context = _server.CreatePageContext();
+
+            var page = context.Render<ReportsComponent>();
+
+            page.WaitForAssertion(() => Assert.Contains(data.Plan.Id, page.Instance.ItineraryPlans.Select(x => x.Id)));
+            var plan = page.FindAll(".mud-expansion-panels > .mud-expand-panel").Single(x => x.TextContent.Contains(data.Plan.ItineraryName) && x.TextContent.Contains(data.Branch.BranchName));
+            Assert.Contains("UnAssigned", plan.TextContent);
+            Assert.Contains("30 days", plan.TextContent);
+            Assert.Contains("Milk1L12", plan.TextContent);
+            Assert.Contains("Milk1LDairyFresh42", plan.TextContent);
+        }
+    }
+}
