@@ -4,6 +4,7 @@ using SalesTracker.Client.Pages.Cities;
 using SalesTracker.Client.Pages.CustomerTypes;
 using SalesTracker.Client.Pages.Customers;
 using SalesTracker.Client.Pages.ItineraryPlans;
+using SalesTracker.Client.Pages.ItineraryTrackers;
 using SalesTracker.Client.Pages.ProductBrands;
 using SalesTracker.Client.Pages.ProductCategories;
 using SalesTracker.Client.Pages.ProductSubs;
@@ -244,6 +245,28 @@ namespace SalesTracker.Tests
             Assert.Contains("30 days", plan.TextContent);
             Assert.Contains("Milk1L12", plan.TextContent);
             Assert.Contains("Milk1LDairyFresh42", plan.TextContent);
+        }
+
+        [Fact]
+        public async Task Visits_page_adds_one_visit_for_each_branch_ticked_in_the_dialog()
+        {
+            var data = TestData.Create(_server);
+            var plan = await _server.PostAsync("api/ItineraryPlans/PostItineraryPlan", new ItineraryPlan { ItineraryName = _name });
+            var second = await _server.PostAsync("api/Branches/PostBranch", new Branch { BranchName = _name, CustomerId = data.Branch.CustomerId, ShippingLocationId = data.City.Id });
+            await using var context = _server.CreatePageContext();
+            var dialogs = context.Render<MudDialogProvider>();
+            var page = context.Render<ItineraryTrackerComponent>(p => p.Add(x => x.ItineraryPlanId, plan.Id));
+            page.WaitForState(() => page.Instance.ItineraryTrackers != null);
+            page.Press("Add Branches");
+
+            dialogs.WaitForState(() => dialogs.FindAll("tbody tr").Any(x => x.TextContent.Contains(_name)));
+            dialogs.FindAll("tbody tr").Single(x => x.TextContent.Contains(_name)).Click();
+            dialogs.FindAll("tbody tr").First(x => x.TextContent.Contains("Main street")).Click();
+            dialogs.Press("Add");
+
+            page.WaitForAssertion(() => Assert.Contains($"{_name}CornerShopTestCityPending", page.TableText()));
+            Assert.Equal(2, page.Instance.ItineraryTrackers.Count);
+            Assert.All(page.Instance.ItineraryTrackers, x => Assert.Equal(plan.Id, x.ItineraryPlanId));
         }
     }
 }
