@@ -1,4 +1,5 @@
 using Blazored.LocalStorage;
+using Microsoft.AspNetCore.Authorization;
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Hosting;
@@ -35,6 +36,8 @@ namespace SalesTracker.Tests
             context.Services.AddMudServices();
             context.Services.AddBlazoredLocalStorage();
             context.Services.AddAuthorizationCore();
+            // bUnit stands a placeholder in for the authorization service; the client's real one takes its place.
+            context.Services.AddSingleton<IAuthorizationService, DefaultAuthorizationService>();
             context.Services.AddScoped<AuthenticationStateProvider, AuthStateProvider>();
             context.Render<MudPopoverProvider>();
             return context;

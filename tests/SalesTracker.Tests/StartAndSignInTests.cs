@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Components;
 using SalesTracker.Client.Pages.Component;
+using Microsoft.AspNetCore.Components.Authorization;
+using SalesTracker.Client.Layout;
 using SalesTracker.Client.Pages.Login;
 using SalesTracker.Client.Services;
 using SalesTracker.Shared.Auth;
@@ -72,6 +74,26 @@ namespace SalesTracker.Tests
             var stored = Assert.Single(setItem.Invocations);
             Assert.Equal("user", stored.Arguments[0]);
             Assert.Contains("\"UserName\":\"admin\"", (string)stored.Arguments[1]);
+        }
+
+        [Fact]
+        public async Task Signed_in_user_sees_their_name_logout_and_the_menu_until_logout()
+        {
+            await using var context = _server.CreatePageContext();
+            context.JSInterop.Setup<string>("localStorage.getItem", "user").SetResult("{\"UserName\":\"admin\"}");
+            var removeItem = context.JSInterop.SetupVoid("localStorage.removeItem", "user");
+            removeItem.SetVoidResult();
+
+            var layout = context.Render<CascadingAuthenticationState>(p => p.AddChildContent<MainLayout>());
+
+            layout.WaitForAssertion(() => Assert.Contains("admin", layout.Find(".mud-appbar").TextContent));
+            Assert.Contains("Logout", layout.Find(".mud-appbar").TextContent);
+            Assert.Equal(10, layout.FindAll(".mud-nav-link").Count);
+
+            context.Render<LogoutComponent>();
+            var navigation = context.Services.GetRequiredService<NavigationManager>();
+            layout.WaitForAssertion(() => Assert.Equal("http://localhost/login", navigation.Uri));
+            Assert.Single(removeItem.Invocations);
         }
 
         [Fact]
