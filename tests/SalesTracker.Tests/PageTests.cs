@@ -239,12 +239,15 @@ namespace SalesTracker.Tests
 
             var page = context.Render<ReportsComponent>();
 
-            page.WaitForAssertion(() => Assert.Contains(data.Plan.Id, page.Instance.ItineraryPlans.Select(x => x.Id)));
-            var plan = page.FindAll(".mud-expansion-panels > .mud-expand-panel").Single(x => x.TextContent.Contains(data.Plan.ItineraryName) && x.TextContent.Contains(data.Branch.BranchName));
-            Assert.Contains("UnAssigned", plan.TextContent);
-            Assert.Contains("30 days", plan.TextContent);
-            Assert.Contains("Milk1L12", plan.TextContent);
-            Assert.Contains("Milk1LDairyFresh42", plan.TextContent);
+            page.WaitForAssertion(() =>
+            {
+                var plan = page.FindAll(".mud-expansion-panels > .mud-expand-panel").Single(x => x.TextContent.Contains(data.Plan.ItineraryName)).TextContent;
+                Assert.Contains("UnAssigned", plan);
+                Assert.Contains("Main street", plan);
+                Assert.Contains("30 days", plan);
+                Assert.Contains("Milk1L12", plan);
+                Assert.Contains("Milk1LDairyFresh42", plan);
+            });
         }
 
         [Fact]

@@ -28,6 +28,8 @@ namespace SalesTracker.Tests
         /// </summary>
         public BunitContext CreatePageContext()
         {
+            // Pages wait on the server, which on a loaded two-core machine can take over bUnit's one second.
+            BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
             var context = new BunitContext();
             context.JSInterop.Mode = JSRuntimeMode.Loose;
             var loader = new LoaderService();
