@@ -164,8 +164,12 @@ namespace SalesTracker.Tests
             page.WaitForAssertion(() => Assert.Contains("Pending", page.FindAll("tr").Single(x => x.TextContent.Contains(_name)).TextContent));
 
             page.FindAll("tr").Single(x => x.TextContent.Contains(_name)).QuerySelector("button[title='Start Trip']")!.Click();
+            // A browser's click lands on the Start button that was there before the typed reading
+            // re-rendered the dialog, so that button must stay the same one.
+            var start = dialogs.Find("button[type=submit]").GetAttribute("blazor:onclick");
             dialogs.Number("Odometer Reading", 1200);
-            dialogs.Find("form").Submit();
+            Assert.Equal(start, dialogs.Find("button[type=submit]").GetAttribute("blazor:onclick"));
+            dialogs.Find("button[type=submit]").Click();
 
             page.WaitForAssertion(() => Assert.Contains("On Going", page.FindAll("tr").Single(x => x.TextContent.Contains(_name)).TextContent));
             var plan = page.Instance.ItineraryPlans.Single(x => x.ItineraryName == _name);

@@ -47,9 +47,9 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
                 dialogBuilder.AddAttribute(4, "ChildContent", (RenderFragment)(cardBuilder =>
                 {
                     cardBuilder.OpenComponent<EditForm>(5);
-                    // The reading is passed as the form model and boxed as an object, so the
-                    // EditContext is built around that value.
-                    cardBuilder.AddComponentParameter(6, "Model", (object)OdoMeterReading);
+                    // The component that holds the reading is the form model, so the model and its
+                    // EditContext stay the same object from one render to the next.
+                    cardBuilder.AddComponentParameter(6, "Model", this);
                     // EditForm calls this only after validation passes, so HandleValidSubmit never
                     // runs for an invalid form.
                     cardBuilder.AddComponentParameter(7, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleValidSubmit));
