@@ -177,13 +177,19 @@ namespace SalesTracker.Tests
         }
 
         [Fact]
-        public async Task Sales_order_dialog_adds_an_order_with_a_payment_term_to_the_visit()
+        public async Task Sales_order_dialog_edits_an_order_then_New_adds_one_with_a_payment_term_to_the_visit()
         {
             var data = TestData.Create(_server);
             var term = await _server.PostAsync("api/PaymentTerms/PostPaymentTerm", new PaymentTerm { Term = _name });
             await using var context = _server.CreatePageContext();
             var dialogs = context.Render<MudDialogProvider>();
             var page = context.Render<SaleOrderComponent>(p => p.Add(x => x.ItineraryTrackerId, data.Tracker.Id));
+            page.WaitForAssertion(() => page.FindComponents<MudIconButton>().First(x => x.Instance.Icon == Icons.Material.Filled.Edit).Find("button").Click());
+            dialogs.WaitForElement("form");
+            dialogs.Number("Negotiated Margin", 3.5);
+            dialogs.Find("form").Submit();
+            page.WaitForAssertion(() => Assert.Contains("30days3.5", page.TableText()));
+
             page.Press("New");
             dialogs.WaitForElement("form");
 
@@ -193,6 +199,7 @@ namespace SalesTracker.Tests
             dialogs.Find("form").Submit();
 
             page.WaitForAssertion(() => Assert.Contains($"{_name}12.5", page.TableText()));
+            Assert.Contains("30days3.5", page.TableText());
         }
 
         [Fact]

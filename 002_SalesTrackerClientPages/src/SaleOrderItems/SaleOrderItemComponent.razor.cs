@@ -105,9 +105,9 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
 
                     paper.OpenComponent<MudButton>(2);
                     paper.AddComponentParameter(3, "Variant", Variant.Filled);
-                    // A fresh item is passed here, but _isEditMode keeps whatever value it had
-                    // last, because only ReturnBack resets it.
-                    paper.AddComponentParameter(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CustomerTypeCU(new SalesOrderItem())));
+                    // A fresh item is passed here and _isEditMode is cleared, so the dialog adds a
+                    // new item even after an Edit.
+                    paper.AddComponentParameter(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _isEditMode = false; return CustomerTypeCU(new SalesOrderItem()); }));
                     paper.AddComponentParameter(5, "StartIcon", Icons.Material.Filled.Add);
                     paper.AddComponentParameter(6, "Color", Color.Primary);
                     paper.AddComponentParameter(7, "Size", Size.Small);

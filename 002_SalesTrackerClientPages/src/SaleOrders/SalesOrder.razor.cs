@@ -94,7 +94,7 @@ namespace SalesTracker.Client.Pages.SaleOrders
                         paper.CloseComponent();
                         paper.OpenComponent<MudButton>(2);
                         paper.AddComponentParameter(3, "Variant", Variant.Filled);
-                        paper.AddComponentParameter(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CustomerTypeCU(new SalesOrder())));
+                        paper.AddComponentParameter(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _isEditMode = false; return CustomerTypeCU(new SalesOrder()); }));
                         paper.AddComponentParameter(5, "StartIcon", Icons.Material.Filled.Add);
                         paper.AddComponentParameter(6, "Color", Color.Primary);
                         paper.AddComponentParameter(7, "Size", Size.Small);
