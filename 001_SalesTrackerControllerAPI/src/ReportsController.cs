@@ -24,11 +24,13 @@ namespace SalesTracker.Controller.API
         {
             // Each Include chain loads one path from the plan down; repeating
             // Include(ItineraryTrackers) is how EF Core branches to a sibling path. Dropping a
-            // chain leaves that navigation null in the response. The filter keeps only active
-            // plans and returns an empty list when none match.
+            // chain leaves that navigation null in the response. The filters keep only active
+            // plans, and of each plan only its active visits, orders, items and stock rows; EF Core
+            // applies a collection's filter, set on its first Include, to every chain through it.
+            // An empty list comes back when no plan matches.
             var itineraryPlans = await _context.ItineraryPlans
-            .Include(s => s.ItineraryTrackers)
-                .ThenInclude(s => s.StocksStatus)
+            .Include(s => s.ItineraryTrackers.Where(x => x.isActive))
+                .ThenInclude(s => s.StocksStatus.Where(x => x.isActive))
                 .ThenInclude(s => s.ProductSub)
                 .ThenInclude(s => s.Product)
                 .ThenInclude(s => s.ProductCategory)
@@ -36,8 +38,8 @@ namespace SalesTracker.Controller.API
                 .ThenInclude(s => s.StocksStatus)
                 .ThenInclude(s => s.ProductBrand)
             .Include(s => s.ItineraryTrackers)
-                .ThenInclude(s => s.SalesOrders)
-                .ThenInclude(s => s.SalesOrderItems)
+                .ThenInclude(s => s.SalesOrders.Where(x => x.isActive))
+                .ThenInclude(s => s.SalesOrderItems.Where(x => x.isActive))
                 .ThenInclude(s => s.ProductSub)
                 .ThenInclude(s => s.Product)
                 .ThenInclude(s => s.ProductCategory)

@@ -126,12 +126,17 @@ namespace SalesTracker.Tests
         }
 
         [Fact]
-        public async Task Deleted_cities_leave_the_tree_and_deleted_visits_leave_their_plan()
+        public async Task Deleted_cities_leave_the_tree_and_deleted_visits_orders_items_and_stock_leave_plans_and_report()
         {
             var deleted = TestData.Create(_server);
             var kept = TestData.Create(_server);
+            var pruned = TestData.Create(_server);
+            var order = await _server.PostAsync("api/SalesOrders/PostSalesOrder", new SalesOrder { ItineraryTrackerId = pruned.Tracker.Id, PaymentTermId = pruned.PaymentTerm.Id });
             await _client.DeleteAsync($"api/ShippingLocations/DeleteShippingLocation?id={deleted.City.Id}");
             await _client.DeleteAsync($"api/ItineraryTrackers/DeleteItineraryTracker?id={deleted.Tracker.Id}");
+            await _client.DeleteAsync($"api/SalesOrders/DeleteSalesOrder?id={order.Id}");
+            await _client.DeleteAsync($"api/SalesOrderItems/DeleteSalesOrderItem?id={pruned.Item.Id}");
+            await _client.DeleteAsync($"api/StocksStatus/DeleteStockStatus?id={pruned.Stock.Id}");
 
             var countries = await _client.GetFromJsonAsync<List<Country>>("api/Countries/GetCountries");
             var districts = Assert.Single(countries).Provinces.SelectMany(p => p.Districts).ToList();
@@ -144,6 +149,12 @@ namespace SalesTracker.Tests
             var plans = await _client.GetFromJsonAsync<List<ItineraryPlan>>("api/ItineraryPlans/GetItineraryPlans");
             Assert.Empty(plans.Single(x => x.Id == deleted.Plan.Id).ItineraryTrackers);
             Assert.Single(plans.Single(x => x.Id == kept.Plan.Id).ItineraryTrackers);
+
+            var report = await _client.GetFromJsonAsync<List<ItineraryPlan>>("api/Reports/GetItineraryPlans");
+            Assert.Empty(report.Single(x => x.Id == deleted.Plan.Id).ItineraryTrackers);
+            var visit = Assert.Single(report.Single(x => x.Id == pruned.Plan.Id).ItineraryTrackers);
+            Assert.Empty(visit.StocksStatus);
+            Assert.Empty(Assert.Single(visit.SalesOrders).SalesOrderItems);
         }
     }
 }
