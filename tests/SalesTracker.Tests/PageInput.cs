@@ -28,5 +28,17 @@ namespace SalesTracker.Tests
 
         public static void Press(this IRenderedComponent<IComponent> cut, string text)
             => cut.FindAll("button").First(x => x.TextContent.Trim() == text).Click();
+
+        /// <summary>
+        /// Clicks a button (0 for the first) in the table row that shows the text.
+        /// </summary>
+        public static void PressInRow(this IRenderedComponent<IComponent> cut, string text, int button)
+            => cut.FindAll("tr").Single(x => x.TextContent.Contains(text)).QuerySelectorAll("button")[button].Click();
+
+        /// <summary>
+        /// The messages the snackbar shows.
+        /// </summary>
+        public static IEnumerable<string> Snackbars(this BunitContext context)
+            => context.Services.GetRequiredService<ISnackbar>().ShownSnackbars.Select(x => x.Message);
     }
 }

@@ -4,6 +4,7 @@ using System.Net.Http.Json;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
 using MudBlazor.Services;
 using SalesTracker.Client.Providers;
 using SalesTracker.Client.Services;
@@ -50,6 +51,15 @@ namespace SalesTracker.Tests
             var response = await CreateClient().PostAsJsonAsync(url, item);
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadFromJsonAsync<T>();
+        }
+
+        /// <summary>
+        /// Takes a row out of the database, as if another user had, so the server answers Not Found for it.
+        /// </summary>
+        public void Remove<T>(Guid id) where T : class
+        {
+            using var scope = Services.CreateScope();
+            scope.ServiceProvider.GetRequiredService<DataAccessLayer.AppDbContext>().Set<T>().Where(x => EF.Property<Guid>(x, "Id") == id).ExecuteDelete();
         }
 
         protected override void Dispose(bool disposing)

@@ -54,15 +54,20 @@ namespace SalesTracker.Client.Pages.Branches
         private async Task HandleValidSubmit()
         {
             // _isEditMode alone picks POST or PUT; Branch.Id goes only into the PUT query string.
+            HttpResponseMessage response;
             if (!_isEditMode)
             {                
-                // Neither response status is checked, so BranchCU is raised even when the server
-                // rejects the record.
-                await http.PostAsJsonAsync("api/branches/PostBranch", Branch);
+                response = await http.PostAsJsonAsync("api/branches/PostBranch", Branch);
             }
             else
             {                
-                await http.PutAsJsonAsync($"api/branches/PutBranch?Id={Branch.Id}", Branch);                
+                response = await http.PutAsJsonAsync($"api/branches/PutBranch?Id={Branch.Id}", Branch);                
+            }
+            // A refused record keeps the form open with the user's input; BranchCU is not raised.
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
             }
 
 

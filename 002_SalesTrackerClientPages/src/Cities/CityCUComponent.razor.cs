@@ -45,18 +45,24 @@ namespace SalesTracker.Client.Pages.Cities
 
         /// <summary>
         /// Reached only after DataAnnotations validation passes. The dialog closes with Ok(true)
-        /// whatever the HTTP status, since neither response is checked.
+        /// only when the server saved the city; otherwise it stays open with the input.
         /// </summary>
         public async Task HandleValidSubmit()
         {
+            HttpResponseMessage response;
             if (_isEditMode==false)
             {
-                await http.PostAsJsonAsync("api/ShippingLocations/PostShippingLocation", City);
+                response = await http.PostAsJsonAsync("api/ShippingLocations/PostShippingLocation", City);
             }
             else
             {
                 // The Id travels both in the query string and in the body.
-                await http.PutAsJsonAsync($"api/ShippingLocations/PutShippingLocation?Id={City.Id}", City);
+                response = await http.PutAsJsonAsync($"api/ShippingLocations/PutShippingLocation?Id={City.Id}", City);
+            }
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
             }
             MudDialog.Close(DialogResult.Ok(true));
         }

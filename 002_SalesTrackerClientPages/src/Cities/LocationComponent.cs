@@ -368,11 +368,18 @@ namespace SalesTracker.Client.Pages.Cities
             {
                 // The location's Id goes in the query string, and the row is removed by the reload
                 // that follows, not by a local list change.
-                await http.DeleteAsync($"/api/ShippingLocations/DeleteShippingLocation?id={city.Id}");
+                var response = await http.DeleteAsync($"/api/ShippingLocations/DeleteShippingLocation?id={city.Id}");
 
-                // The success message is shown after the delete request returns, and the list is
-                // then rebuilt from the server.
-                SnackBar.Add("Successfully Deleted!", Severity.Success);
+                // The message follows the server's answer, and the list is then rebuilt from the
+                // server.
+                if (response.IsSuccessStatusCode)
+                {
+                    SnackBar.Add("Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
 
                 await Initialized();
             }

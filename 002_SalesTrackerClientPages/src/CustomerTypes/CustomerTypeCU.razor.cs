@@ -127,21 +127,26 @@ namespace SalesTracker.Client.Pages.CustomerTypes
 
         private async Task HandleValidSubmit()
         {
+            HttpResponseMessage response;
             if (!_isEditMode)
             {
-                // The response is neither awaited for status nor checked, so the parent callback
-                // below runs even when the server rejects the request.
-                await http.PostAsJsonAsync("api/customerTypes/PostCustomerType", CustomerType);
+                response = await http.PostAsJsonAsync("api/customerTypes/PostCustomerType", CustomerType);
             }
             else
             {
                 // Id travels in the query string as well as the body; an unsaved entity with a
                 // default Id would send that default value here.
-                await http.PutAsJsonAsync($"api/customerTypes/PutCustomerType?Id={CustomerType.Id}", CustomerType);
+                response = await http.PutAsJsonAsync($"api/customerTypes/PutCustomerType?Id={CustomerType.Id}", CustomerType);
+            }
+            // A refused request keeps the form open and says so; the parent callback is not run.
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
             }
 
-            // Fires after the request completes so the parent can reload data that includes this
-            // change.
+            // Fires after the server saved the change so the parent can reload data that includes
+            // it.
             await CustomerTypeCU.InvokeAsync(CustomerType);
             StateHasChanged();
         }

@@ -80,9 +80,16 @@ namespace SalesTracker.Client.Pages.CustomerTypes
 
             if (!state!.Canceled)
             {
-                await http.DeleteAsync($"/api/CustomerTypes/DeleteCustomerType?id={customerType.Id}");
+                var response = await http.DeleteAsync($"/api/CustomerTypes/DeleteCustomerType?id={customerType.Id}");
 
-                SnackBar.Add($"Successfully Deleted!", Severity.Success);
+                if (response.IsSuccessStatusCode)
+                {
+                    SnackBar.Add($"Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
                 await Initialized();
             }
 

@@ -177,16 +177,22 @@ public class CustomerCUComponent : ComponentBase
                 {
                     // Create sends POST. Edit sends PUT with the customer's Id in the query
                     // string.
+                    HttpResponseMessage responseHttp;
                     if (_isEditMode is false){
-                        var responseHttp = await http.PostAsJsonAsync("api/customers/PostCustomer", Customer);
+                        responseHttp = await http.PostAsJsonAsync("api/customers/PostCustomer", Customer);
                     }
                     else
                     {
-                        var responseHTTP = await http.PutAsJsonAsync($"api/customers/PutCustomer?Id={Customer.Id}",Customer);
+                        responseHttp = await http.PutAsJsonAsync($"api/customers/PutCustomer?Id={Customer.Id}",Customer);
+                    }
+                    if (!responseHttp.IsSuccessStatusCode)
+                    {
+                        SnackBar.Add("Save failed!", Severity.Error);
+                        return;
                     }
                     
-            // This runs once the request returns, whatever its status code. An exception from the
-            // request skips it.
+            // This runs once the server has saved the customer. An exception from the request
+            // skips it.
             await CustomerCU.InvokeAsync(Customer);
                         StateHasChanged();
                 }

@@ -265,10 +265,16 @@ namespace SalesTracker.Client.Pages.Customers
 
             if (!resultResponse.Canceled)
             {
-                // The success message shows whatever status the server returns, because the
-                // response is not checked.
-                await http.DeleteAsync($"/api/Customers/DeleteCustomer?id={customer.Id}");
-                SnackBar.Add("Successfully Deleted!", Severity.Success);
+                // The message follows the status the server returns.
+                var response = await http.DeleteAsync($"/api/Customers/DeleteCustomer?id={customer.Id}");
+                if (response.IsSuccessStatusCode)
+                {
+                    SnackBar.Add("Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
                 await Initialized();
             }
 

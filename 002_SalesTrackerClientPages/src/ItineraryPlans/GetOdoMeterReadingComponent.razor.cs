@@ -31,7 +31,7 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
         /// True labels the confirm button "Start", false labels it "End".
         /// </summary>
         [Parameter] public bool _isTripStrat { get; set; } = false;
-        [EditorRequired]
+        [Parameter, EditorRequired]
         public int OdoMeterReading { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -160,17 +160,24 @@ public class ItineraryPlanCUComponent : ComponentBase
     private async Task HandleValidSubmit()
     {
         // The mode flag alone picks POST or PUT. The plan's Id is not consulted for this choice.
+        HttpResponseMessage response;
         if (!_isEditMode)
         {
-            await http.PostAsJsonAsync("/api/ItineraryPlans/PostItineraryPlan", ItineraryPlan);
+            response = await http.PostAsJsonAsync("/api/ItineraryPlans/PostItineraryPlan", ItineraryPlan);
         }else
         {
             // The Id travels in the query string, so Id 5 gives
             // "/api/ItineraryPlans/PutItineraryPlan?Id=5". The body carries the whole plan as
             // JSON.
-            await http.PutAsJsonAsync("/api/ItineraryPlans/PutItineraryPlan?Id=" + ItineraryPlan.Id, ItineraryPlan);
+            response = await http.PutAsJsonAsync("/api/ItineraryPlans/PutItineraryPlan?Id=" + ItineraryPlan.Id, ItineraryPlan);
         }
-        // Fires only after the request has been awaited. It hands back the same instance that was
+        // A refused save keeps the form open with the user's input and says so.
+        if (!response.IsSuccessStatusCode)
+        {
+            SnackBar.Add("Save failed!", Severity.Error);
+            return;
+        }
+        // Fires only after the server saved the plan. It hands back the same instance that was
         // bound to the form.
         await ItineraryPlanCu.InvokeAsync(ItineraryPlan);
         StateHasChanged();

@@ -165,8 +165,8 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
         }
 
         /// <summary>
-        /// Builds one tracker per selected branch, posts them as a single list and closes the
-        /// dialog with an Ok result so the caller can refresh.
+        /// Builds one tracker per selected branch, posts them as a single list and, once they are
+        /// saved, closes the dialog with an Ok result so the caller can refresh.
         /// </summary>
         private async Task Add()
         {
@@ -181,9 +181,13 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
 
             }
 
-            // The response status is not inspected, so the dialog closes with Ok even when the
-            // server rejects the list.
-            await http.PostAsJsonAsync("api/ItineraryTrackers/PostItineraryTrackers", ItineraryTrackers);
+            // A rejected list keeps the dialog open and says so.
+            var response = await http.PostAsJsonAsync("api/ItineraryTrackers/PostItineraryTrackers", ItineraryTrackers);
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
+            }
             MudDialog.Close(DialogResult.Ok(true));
 
 

@@ -61,21 +61,26 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
             StateHasChanged();
         }
         /// <summary>
-        /// Runs only after DataAnnotations validation passes. The HTTP responses are awaited but
-        /// their status is never checked, so the callback fires even when the server rejects the
-        /// request.
+        /// Runs only after DataAnnotations validation passes. The callback fires only when the
+        /// server saved the entry; a refused request keeps the form open and says so.
         /// </summary>
         private async Task HandleValidSubmit()
         {
+            HttpResponseMessage response;
             if (!_isEditMode)
             {
-                await http.PostAsJsonAsync("api/ItineraryTrackers/PostItineraryTracker", ItineraryTracker);
+                response = await http.PostAsJsonAsync("api/ItineraryTrackers/PostItineraryTracker", ItineraryTracker);
             }
             else
             {
                 // The Id travels both in the query string and in the body, so the two must agree
                 // for the update to target the right entry.
-                await http.PutAsJsonAsync($"api/ItineraryTrackers/PutItineraryTracker?Id={ItineraryTracker.Id}", ItineraryTracker);
+                response = await http.PutAsJsonAsync($"api/ItineraryTrackers/PutItineraryTracker?Id={ItineraryTracker.Id}", ItineraryTracker);
+            }
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
             }
 
             // Hands the same model instance back to the parent, including any edits the user made

@@ -154,7 +154,7 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
 
         /// <summary>
         /// Order matters: location is read first, then the record is flagged complete and saved,
-        /// and the dialog closes with Ok only after the PUT returns.
+        /// and the dialog closes with Ok only after the PUT succeeds.
         /// </summary>
         public async Task HandleValidSubmit()
         {
@@ -170,9 +170,15 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
             // Set before the PUT so the server receives the completed flag together with the
             // outcome and location.
             ItineraryTracker.isCompleted = true;
-            // The id travels in the query string and the full entity in the body; the response
-            // status is not checked before the dialog closes with Ok.
-            await http.PutAsJsonAsync<ItineraryTracker>($"api/ItineraryTrackers/PutItineraryTracker?Id={ItineraryTracker.Id}", ItineraryTracker);
+            // The id travels in the query string and the full entity in the body; a refused save
+            // takes the flag back and keeps the dialog open.
+            var response = await http.PutAsJsonAsync<ItineraryTracker>($"api/ItineraryTrackers/PutItineraryTracker?Id={ItineraryTracker.Id}", ItineraryTracker);
+            if (!response.IsSuccessStatusCode)
+            {
+                ItineraryTracker.isCompleted = false;
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
+            }
             MudDialog.Close(DialogResult.Ok(true));
         }
 

@@ -46,15 +46,20 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
 
         private void Cancel() => MudDialog.Cancel();
         /// <summary>
-        /// Closes the dialog with Ok(true) once the PUT has completed. The response status is not
-        /// inspected, so a failed save still closes the dialog as a success.
+        /// Closes the dialog with Ok(true) once the PUT has succeeded. A failed save keeps the
+        /// dialog open and says so.
         /// </summary>
         public async Task HandleValidSubmit()
         {
 
             // Sends the whole entry, not just the two edited fields. The other properties must
             // therefore already hold their current values when the dialog opens.
-            await http.PutAsJsonAsync($"api/ItineraryTrackers/PutItineraryTracker?Id={ItineraryTracker.Id}", ItineraryTracker);
+            var response = await http.PutAsJsonAsync($"api/ItineraryTrackers/PutItineraryTracker?Id={ItineraryTracker.Id}", ItineraryTracker);
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
+            }
             MudDialog.Close(DialogResult.Ok(true));
         }
 

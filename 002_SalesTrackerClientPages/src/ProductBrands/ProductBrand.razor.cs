@@ -290,10 +290,16 @@ namespace SalesTracker.Client.Pages.ProductBrands
 
             if (!result.Canceled)
             {
-                // The response status is not inspected, so the success message and reload happen
-                // even when the server rejects the delete.
-                await http.DeleteAsync($"/api/ProductBrands/DeleteProductBrand?id={productBrand.Id}");
-                SnackBar.Add("Successfully Deleted!", Severity.Success);
+                // The message follows the response status; the reload happens either way.
+                var response = await http.DeleteAsync($"/api/ProductBrands/DeleteProductBrand?id={productBrand.Id}");
+                if (response.IsSuccessStatusCode)
+                {
+                    SnackBar.Add("Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
                 await Initialized();
             }
         }

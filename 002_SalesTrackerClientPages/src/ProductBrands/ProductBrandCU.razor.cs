@@ -124,17 +124,23 @@ namespace SalesTracker.Client.Pages.ProductBrands
         {
             // Create sends the entity without an id. Edit passes Id in the query string as well as
             // in the body.
+            HttpResponseMessage result;
             if (_isEditMode == false)
             {
-                var result = await http.PostAsJsonAsync("api/ProductBrands/PostProductBrand",ProductBrand);
+                result = await http.PostAsJsonAsync("api/ProductBrands/PostProductBrand",ProductBrand);
             }
             else
             {
-                var result = await http.PutAsJsonAsync($"api/ProductBrands/PutProductBrand?Id={ProductBrand.Id}", ProductBrand);
+                result = await http.PutAsJsonAsync($"api/ProductBrands/PutProductBrand?Id={ProductBrand.Id}", ProductBrand);
             }
 
-            // The dialog closes with an OK result whatever the HTTP status was, so the page always
-            // reloads after a submit.
+            // The dialog closes with an OK result only when the server saved the brand, so the
+            // page reloads after a save; a refused one keeps the dialog open.
+            if (!result.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
+            }
             MudDialog.Close(DialogResult.Ok(true));
         }
     }

@@ -104,24 +104,30 @@ namespace SalesTracker.Client.Pages.ProductCategories
 
         void Cancel() => MudDialog.Cancel();
         /// <summary>
-        /// Runs only once validation passes. The response is not checked, so the dialog closes with
-        /// Ok even when the server rejects the request.
+        /// Runs only once validation passes. The dialog closes with Ok only when the server saved
+        /// the category; a refused request keeps it open and says so.
         /// </summary>
         public async Task HandleValidSubmit()
         {
 
+            HttpResponseMessage response;
             if (!_isEditMode)
             {
-                await http.PostAsJsonAsync($"api/ProductCategories/PostProductCategory", ProductCategory);
+                response = await http.PostAsJsonAsync($"api/ProductCategories/PostProductCategory", ProductCategory);
             }
             else
             {
                 // The id travels both in the query and in the body; for an existing category they
                 // are the same value.
-                await http.PutAsJsonAsync($"api/ProductCategories/PutProductCategory?Id={ProductCategory.Id}", ProductCategory);
+                response = await http.PutAsJsonAsync($"api/ProductCategories/PutProductCategory?Id={ProductCategory.Id}", ProductCategory);
+            }
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
             }
 
-            // Closing with Ok is what makes the list page reload; Cancel leaves it as it was.
+            // Closing with Ok is what makes the list page reload.
             MudDialog.Close(DialogResult.Ok(true));
         }
 

@@ -51,18 +51,24 @@ namespace SalesTracker.Client.Pages.ProductSubs
         }
         public async Task HandleValidSubmit()
         {
+            HttpResponseMessage response;
             if(!_isEditMode)
             {
-                await http.PostAsJsonAsync("api/ProductSubs/PostProductSub", ProductSub);
+                response = await http.PostAsJsonAsync("api/ProductSubs/PostProductSub", ProductSub);
             }
             else
             {
                 // The Id goes in the query string as well as in the body.
-                await http.PutAsJsonAsync($"api/ProductSubs/PutProductSub?Id={ProductSub.Id}", ProductSub);
+                response = await http.PutAsJsonAsync($"api/ProductSubs/PutProductSub?Id={ProductSub.Id}", ProductSub);
             }
 
-            // Closes with Ok(true) after either request returns, whatever status the server sent
-            // back, so callers refreshing on an Ok result will refresh even if the save failed.
+            // Closes with Ok(true) only when the server saved the record; a refused save keeps
+            // the dialog open and says so.
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
+            }
             MudDialog.Close(DialogResult.Ok(true));
         }
     }

@@ -315,10 +315,17 @@ namespace SalesTracker.Client.Pages.ProductSubs
             var result = await dialog.Result;
             if (!result.Canceled)
             {
-                // The response status is not inspected, so the success message and the reload
-                // follow whenever the request itself completes.
-                await http.DeleteAsync($"/api/ProductSubs/DeleteProductSub?id={productSub.Id}");
-                SnackBar.Add("Successfully Deleted!", Severity.Success);
+                // The message follows the response status; the reload follows whenever the
+                // request itself completes.
+                var response = await http.DeleteAsync($"/api/ProductSubs/DeleteProductSub?id={productSub.Id}");
+                if (response.IsSuccessStatusCode)
+                {
+                    SnackBar.Add("Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
                 // The reload drops the deleted row, because the list comes from the server and is
                 // not edited locally.
                 await Initialized();

@@ -49,17 +49,23 @@ namespace SalesTracker.Client.Pages.Products
 
         public async Task HandleValidSubmit()
         {
+            HttpResponseMessage response;
             if (_isEditMode == false)
             {
-                await http.PostAsJsonAsync<Product>("api/Products/PostProduct", Product);
+                response = await http.PostAsJsonAsync<Product>("api/Products/PostProduct", Product);
             }
             else
             {
 
-                await http.PutAsJsonAsync<Product>($"api/Products/PutProduct?Id={Product.Id}", Product);
+                response = await http.PutAsJsonAsync<Product>($"api/Products/PutProduct?Id={Product.Id}", Product);
 
             }
 
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
+            }
             MudDialog.Close(DialogResult.Ok(true));
 
         }

@@ -167,17 +167,23 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
         {
             // Add mode posts a new line, and edit mode puts the existing one. The flag comes from
             // the caller, not from the item's Id.
+            HttpResponseMessage response;
             if (!_isEditMode)
             {
-                await http.PostAsJsonAsync($"api/SalesOrderItems/PostSalesOrderItem", SalesOrderItem);
+                response = await http.PostAsJsonAsync($"api/SalesOrderItems/PostSalesOrderItem", SalesOrderItem);
             }
             else
             {
                 // The Id goes in the query string and the item in the body.
-                await http.PutAsJsonAsync($"api/SalesOrderItems/PutSalesOrderItem?Id={SalesOrderItem.Id}", SalesOrderItem);
+                response = await http.PutAsJsonAsync($"api/SalesOrderItems/PutSalesOrderItem?Id={SalesOrderItem.Id}", SalesOrderItem);
             }
-            // The dialog closes with Ok(true) once the request returns, whatever status code the
-            // server sent. Callers learn only that the dialog was submitted.
+            // The dialog closes with Ok(true) only once the server saved the item; a refused save
+            // keeps it open and says so.
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
+            }
             MudDialog.Close(DialogResult.Ok(true));
         }
     }

@@ -47,22 +47,27 @@ namespace SalesTracker.Client.Pages.SaleOrders
 
 
             // _isEditMode picks between creating with POST and updating with PUT.
+            HttpResponseMessage response;
             if (!_isEditMode)
             {
-                await http.PostAsJsonAsync("api/SalesOrders/PostSalesOrder", SalesOrder);
+                response = await http.PostAsJsonAsync("api/SalesOrders/PostSalesOrder", SalesOrder);
 
             }
             else
             {
                 // In edit mode the id travels both in the query string and in the body.
-                await http.PutAsJsonAsync($"api/SalesOrders/PutSalesOrder?Id={SalesOrder.Id}", SalesOrder);
+                response = await http.PutAsJsonAsync($"api/SalesOrders/PutSalesOrder?Id={SalesOrder.Id}", SalesOrder);
 
 
             }
 
-            // Runs only after the POST or PUT call returns, so the caller sees Ok(true) after the
-            // request completes; the response status is not checked here, so a rejected save still
-            // closes with Ok.
+            // Runs only after the POST or PUT call succeeded, so the caller sees Ok(true) once the
+            // order is saved; a rejected save keeps the dialog open and says so.
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
+            }
             MudDialog.Close(DialogResult.Ok(true));
 
         }

@@ -258,21 +258,27 @@ namespace SalesTracker.Client.Pages.StocksStatus
         /// </summary>
         public async Task HandleValidSubmit()
         {
+            HttpResponseMessage response;
             if (!_isEditMode)
             {
 
 
-                await http.PostAsJsonAsync("api/StocksStatus/PostStockStatus", StockStatus);
+                response = await http.PostAsJsonAsync("api/StocksStatus/PostStockStatus", StockStatus);
             }
             else
             {
                 // In edit mode the Id goes both in the query string and in the body, so the caller
                 // must supply a StockStatus whose Id is already set.
-                await http.PutAsJsonAsync($"api/StocksStatus/PutStockStatus?Id={StockStatus.Id}", StockStatus);
+                response = await http.PutAsJsonAsync($"api/StocksStatus/PutStockStatus?Id={StockStatus.Id}", StockStatus);
             }
-            // The dialog closes with Ok(true) whatever status code the POST or PUT returns. The
-            // Http*AsJsonAsync calls do not throw on non-success codes, so only transport
-            // exceptions keep the dialog open.
+            // The dialog closes with Ok(true) only when the POST or PUT succeeded. The
+            // Http*AsJsonAsync calls do not throw on non-success codes, so the status is checked
+            // here.
+            if (!response.IsSuccessStatusCode)
+            {
+                SnackBar.Add("Save failed!", Severity.Error);
+                return;
+            }
             MudDialog.Close(DialogResult.Ok(true));
         }
         [Inject]
