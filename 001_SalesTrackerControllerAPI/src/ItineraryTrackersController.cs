@@ -110,7 +110,7 @@ namespace SalesTracker.Controller.API
             }
             await _context.SaveChangesAsync();
 
-            return CreatedAtAction("GetItineraryTracker", new { id = itineraryTrackers[0].Id }, itineraryTrackers);
+            return CreatedAtAction("GetItineraryTracker", new { id = itineraryTrackers.FirstOrDefault()?.Id }, itineraryTrackers);
         }
 
         [HttpDelete]
