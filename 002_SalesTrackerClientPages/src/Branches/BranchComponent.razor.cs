@@ -28,7 +28,7 @@ namespace SalesTracker.Client.Pages.Branches
 
         /// <summary>
         /// Edit shares the form with create; the same Branch instance is passed, so form edits act
-        /// on the row object shown in the table.
+        /// on the row object shown in the table until ReturnBack or a save reloads the list.
         /// </summary>
         public bool _isEditMode = false;
         public bool _isCreateMode = false;
@@ -87,19 +87,28 @@ namespace SalesTracker.Client.Pages.Branches
             if (!result.Canceled)
             {
                 var deleteresponse = await http.DeleteAsync($"/api/branches/DeleteBranch?id={branch.Id}");
-                // The notice is shown whatever status the delete response carries.
-                SnackBar.Add("Successfully Deleted!", Severity.Success);
+                // The notice follows the status the delete response carries.
+                if (deleteresponse.IsSuccessStatusCode)
+                {
+                    SnackBar.Add("Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
 
                 await Initialized();
             }
         }
 
-        protected void ReturnBack()
+        protected async Task ReturnBack()
         {
             Branch = new Branch();
             _isEditMode = false;
             _isCreateMode = false;
             StateHasChanged();
+            // The reload drops what the form typed into the row object without saving it.
+            await Initialized();
         }
     }
 }

@@ -333,15 +333,12 @@ namespace SalesTracker.Client.Pages.Cities
                 { x => x._isEditMode, _isEditMode }
             };
             var options = new DialogOptions() { CloseOnEscapeKey = true, Position = DialogPosition.TopCenter };
-            var dialog = await DialogService.ShowAsync<CityCUComponent>("New", parameters, options);
+            var dialog = await DialogService.ShowAsync<CityCUComponent>("Edit", parameters, options);
             var result = await dialog.Result;
 
-            // A reload after a successful edit replaces the whole tree. This drops any object the
-            // dialog changed in place along with the rest of the old data.
-            if (!result.Canceled)
-            {
-                await Initialized();
-            }
+            // A reload after the edit, saved or cancelled, replaces the whole tree. This drops any
+            // object the dialog changed in place along with the rest of the old data.
+            await Initialized();
             StateHasChanged();
         }
 

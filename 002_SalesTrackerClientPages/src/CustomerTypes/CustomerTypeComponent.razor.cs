@@ -55,7 +55,7 @@ namespace SalesTracker.Client.Pages.CustomerTypes
         protected async Task Edit(CustomerType customerType)
         {
             // The row instance from the table is passed to the form, not a copy, so changes made
-            // in the form apply to the listed object until the list reloads.
+            // in the form apply to the listed object until a save or ReturnBack reloads the list.
             CustomerType = customerType;
             _isEditMode = true;
         }
@@ -94,13 +94,14 @@ namespace SalesTracker.Client.Pages.CustomerTypes
             }
 
         }
-        protected void ReturnBack()
+        protected async Task ReturnBack()
         {
-            // Discards the form's object, so unsaved input is dropped when going back.
+            // Discards the form's object and reloads, so unsaved input is dropped when going back.
             CustomerType = new()!;
             _isEditMode = false;
             _isCreateMode = false;
             StateHasChanged();
+            await Initialized();
         }
     }
 }

@@ -233,8 +233,8 @@ namespace SalesTracker.Client.Pages.Customers
         }
 
         /// <summary>
-        /// Hands the live row object to the form, so edits show in the table before saving, and
-        /// they stay visible after ReturnBack until the next reload.
+        /// Hands the live row object to the form, so edits show in the table before saving, until
+        /// a save or ReturnBack reloads the list.
         /// </summary>
         protected async Task Edit(Customer customer)
         {
@@ -281,15 +281,16 @@ namespace SalesTracker.Client.Pages.Customers
         }
 
         /// <summary>
-        /// Leaves the form without reloading, which is why any changes made to a live row object
-        /// remain on screen.
+        /// Leaves the form and reloads, so changes made to a live row object without saving leave
+        /// the screen.
         /// </summary>
-        protected void ReturnBack()
+        protected async Task ReturnBack()
         {
             Customer = new Customer();
             _isEditMode = false;
             _isCreateMode = false;
             StateHasChanged();
+            await Initialized();
         }
 
     }

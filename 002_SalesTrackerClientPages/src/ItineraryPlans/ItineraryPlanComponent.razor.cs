@@ -6,6 +6,7 @@ using SalesTracker.Client.Pages.Component;
 using SalesTracker.Client.Services;
 using SalesTracker.Shared.Entities;
 using SalesTracker.Shared.Dto;
+using System.Globalization;
 using System.Net.Http;
 using System.Net.Http.Json;
 namespace SalesTracker.Client.Pages.ItineraryPlans
@@ -78,7 +79,7 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
         protected async Task Edit(ItineraryPlan itineraryPlan)
         {
             // The form edits the same instance shown in the table, so unsaved changes appear in
-            // the row until the list is reloaded.
+            // the row until the list is reloaded by a save or by ReturnBack.
             ItineraryPlan = itineraryPlan;
             _isEditMode = true;
         }
@@ -106,21 +107,29 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
             if (!result.Canceled)
             {
                 // The list is reloaded after the delete request whatever its response, so a failed
-                // delete leaves the row visible on reload.
-                await http.DeleteAsync($"/api/ItineraryPlans/DeleteItineraryPlan?id={itineraryPlan.Id}");
-                SnackBar.Add($"Successfully Deleted!", Severity.Success);
+                // delete leaves the row visible on reload, and the message says which it was.
+                var response = await http.DeleteAsync($"/api/ItineraryPlans/DeleteItineraryPlan?id={itineraryPlan.Id}");
+                if (response.IsSuccessStatusCode)
+                {
+                    SnackBar.Add($"Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
                 await Initialized();
             }
         }
         #endregion
 
         #region SaveData
-        protected void ReturnBack()
+        protected async Task ReturnBack()
         {
             ItineraryPlan = new();
             _isEditMode = false;
             _isCreateMode = false;
             StateHasChanged();
+            await Initialized();
         }
 
         protected async Task AssigneeChange(ItineraryPlan itineraryPlan, Guid? SelectedAssignee)
@@ -159,16 +168,16 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
                     // reaches here, but non-numeric or empty text throws before anything is saved.
                     itineraryPlan.StartOdometerReading = int.Parse(result.Data.ToString());
                     itineraryPlan.StartDate = DateTime.Now;
-                    // Stored as "latitude,longitude" text using the current culture's number
-                    // format, so the decimal separator follows the browser locale.
-                    itineraryPlan.StartLatLng = geoLocation.Latitude.ToString() + "," + geoLocation.Longitude.ToString();
+                    // Stored as "latitude,longitude" text with a "." decimal point whatever the
+                    // browser locale, so the comma only ever separates the two.
+                    itineraryPlan.StartLatLng = geoLocation.Latitude.ToString(CultureInfo.InvariantCulture) + "," + geoLocation.Longitude.ToString(CultureInfo.InvariantCulture);
 
                 }
                 else
                 {
                     itineraryPlan.EndOdometerReading = int.Parse(result.Data.ToString());
                     itineraryPlan.EndDate = DateTime.Now;
-                    itineraryPlan.EndLatLng = geoLocation.Latitude.ToString() + "," + geoLocation.Longitude.ToString();
+                    itineraryPlan.EndLatLng = geoLocation.Latitude.ToString(CultureInfo.InvariantCulture) + "," + geoLocation.Longitude.ToString(CultureInfo.InvariantCulture);
                 }
 
                 // The whole plan, including the new reading, time and location, is sent back, and

@@ -108,17 +108,17 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
                         rowBuilder.CloseComponent();
 
                         rowBuilder.OpenComponent<MudTd>(40);
-                        rowBuilder.AddComponentParameter(41, "DataLabel", "Name");
+                        rowBuilder.AddComponentParameter(41, "DataLabel", "Customer Type");
                         rowBuilder.AddAttribute(42, "ChildContent", (RenderFragment)(tdBuilder => tdBuilder.AddContent(43, context.Customer.CustomerType.Type)));
                         rowBuilder.CloseComponent();
 
                         rowBuilder.OpenComponent<MudTd>(45);
-                        rowBuilder.AddComponentParameter(46, "DataLabel", "Type");
+                        rowBuilder.AddComponentParameter(46, "DataLabel", "Branch Name");
                         rowBuilder.AddAttribute(47, "ChildContent", (RenderFragment)(tdBuilder => tdBuilder.AddContent(48, context.BranchName)));
                         rowBuilder.CloseComponent();
 
                         rowBuilder.OpenComponent<MudTd>(50);
-                        rowBuilder.AddComponentParameter(51, "DataLabel", "Type");
+                        rowBuilder.AddComponentParameter(51, "DataLabel", "City");
                         // Needs ShippingLocation populated on every branch for the same reason.
                         rowBuilder.AddAttribute(52, "ChildContent", (RenderFragment)(tdBuilder => tdBuilder.AddContent(53, context.ShippingLocation.City)));
                         rowBuilder.CloseComponent();

@@ -10,6 +10,7 @@ using SalesTracker.Client.Pages.ProductCategories;
 using SalesTracker.Client.Services;
 using SalesTracker.Shared.Dto;
 using SalesTracker.Shared.Entities;
+using System.Globalization;
 using System.Linq.Expressions;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -163,9 +164,9 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
             // flagged nor saved.
             var geoLocationDto = await JSRuntime.InvokeAsync<GeoLocationDto>("getGeoLocation");
             // Stored as "latitude,longitude", e.g. 14.5 and 121.03 become "14.5,121.03"; ToString
-            // uses the current culture, so a culture with a comma decimal separator would produce
+            // uses the invariant culture, so a culture with a comma decimal separator adds no
             // extra commas.
-            ItineraryTracker.LatLng = geoLocationDto.Latitude.ToString()+","+geoLocationDto.Longitude.ToString();
+            ItineraryTracker.LatLng = geoLocationDto.Latitude.ToString(CultureInfo.InvariantCulture)+","+geoLocationDto.Longitude.ToString(CultureInfo.InvariantCulture);
 
             // Set before the PUT so the server receives the completed flag together with the
             // outcome and location.

@@ -49,8 +49,7 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
 
         protected async Task ItineraryTrackerCU(ItineraryTracker itineraryTracker)
         {
-            await Initialized();
-            ReturnBack();
+            await ReturnBack();
         }
 
         protected void Edit(ItineraryTracker itineraryTracker)
@@ -59,12 +58,15 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
             _isEditMode = true;
         }
 
-        protected void ReturnBack()
+        /// <summary>
+        /// The form edits the row's own object, so the list is reloaded on the way back.
+        /// </summary>
+        protected async Task ReturnBack()
         {
             ItineraryTracker = new();
             _isEditMode = false;
             _isCreateMode = false;
-            StateHasChanged();
+            await Initialized();
         }
 
         protected async Task AddBranches()
@@ -116,8 +118,15 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
             var result = await dialog.Result;
             if (!result.Canceled)
             {
-                await http.DeleteAsync($"/api/ItineraryTrackers/DeleteItineraryTracker?id={itineraryTracker.Id}");
-                SnackBar.Add("Successfully Deleted!", Severity.Success);
+                var response = await http.DeleteAsync($"/api/ItineraryTrackers/DeleteItineraryTracker?id={itineraryTracker.Id}");
+                if (response.IsSuccessStatusCode)
+                {
+                    SnackBar.Add("Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
                 await Initialized();
             }
         }

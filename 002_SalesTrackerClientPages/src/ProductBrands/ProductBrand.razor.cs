@@ -151,7 +151,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
                         paper.AddAttribute(18, "RowTemplate", (RenderFragment<SalesTracker.Shared.Entities.ProductBrand>)(brand => row =>
                         {
                             row.OpenComponent<MudTd>(19);
-                            row.AddAttribute(20, "DataLabel", "Type");
+                            row.AddAttribute(20, "DataLabel", "Brand");
                             row.AddAttribute(21, "ChildContent", (RenderFragment)(cell => cell.AddContent(22, brand.Brand)));
                             row.CloseComponent();
 
@@ -259,12 +259,10 @@ namespace SalesTracker.Client.Pages.ProductBrands
                     CloseOnEscapeKey = true,
                     Position = DialogPosition.TopCenter
                 };
-            var dialog = await DialogService.ShowAsync<ProductBrandCUComponent>("New", parameters, options);
+            var dialog = await DialogService.ShowAsync<ProductBrandCUComponent>("Edit", parameters, options);
             var result = await dialog.Result;
-            if (!result.Canceled)
-            {
-                await Initialized();
-            }
+            // A cancelled edit reloads too, since the dialog edited the row's own object.
+            await Initialized();
             this.StateHasChanged();
         }
 

@@ -31,7 +31,7 @@ namespace SalesTracker.Client.Pages.ProductCategories
         [CascadingParameter] MudDialogInstance MudDialog { get; set; }
         /// <summary>
         /// In edit mode this is the same instance the list displays, so the two-way binding below
-        /// changes that row live.
+        /// changes that row live until the list reloads when the dialog closes.
         /// </summary>
         [Parameter] public ProductCategory ProductCategory { get; set; } = new();
         /// <summary>

@@ -151,7 +151,7 @@ namespace SalesTracker.Client.Pages.ProductCategories
                             row.OpenComponent<MudTd>(39);
                             // The DataLabel text is what the table shows in place of the header
                             // when it stacks rows below the Sm breakpoint.
-                            row.AddAttribute(40, "DataLabel", "Type");
+                            row.AddAttribute(40, "DataLabel", "Category");
                             row.AddAttribute(41, "ChildContent", (RenderFragment)(cell => cell.AddContent(42, context.Category)));
                             row.CloseComponent();
                             row.OpenComponent<MudTd>(43);
@@ -229,7 +229,7 @@ namespace SalesTracker.Client.Pages.ProductCategories
         protected async Task Edit(ProductCategory productCategory)
         {
             // The row instance itself goes to the dialog, so edits typed there change the listed
-            // object even when the dialog is cancelled, until the next reload replaces it.
+            // object; the reload below replaces it, whether the dialog was saved or cancelled.
             ProductCategory = productCategory;
             _isEditMode = true;
 
@@ -240,13 +240,10 @@ namespace SalesTracker.Client.Pages.ProductCategories
     };
 
             var options = new DialogOptions { CloseOnEscapeKey = true, Position = DialogPosition.Center };
-            var dialog = await DialogService.ShowAsync<ProductCategoryCUComponent>("New", parameters, options);
+            var dialog = await DialogService.ShowAsync<ProductCategoryCUComponent>("Edit", parameters, options);
             var result = await dialog.Result;
 
-            if (!result.Canceled)
-            {
-                await Initialized();
-            }
+            await Initialized();
             StateHasChanged();
         }
         protected async Task Delete(ProductCategory productCategory)
@@ -266,10 +263,17 @@ namespace SalesTracker.Client.Pages.ProductCategories
 
             if (!result.Canceled)
             {
-                // The response status is not checked, so the success message shows for any
-                // completed request; the reload afterwards shows what the server actually holds.
+                // The message follows the response status; the reload afterwards shows what the
+                // server actually holds.
                 HttpResponseMessage webRes = await http.DeleteAsync($"/api/ProductCategories/DeleteProductCategory?id={productCategory.Id}");
-                SnackBar.Add("Successfully Deleted!", Severity.Success);
+                if (webRes.IsSuccessStatusCode)
+                {
+                    SnackBar.Add("Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
                 await Initialized();
             }
 

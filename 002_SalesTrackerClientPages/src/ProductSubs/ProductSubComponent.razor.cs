@@ -158,19 +158,19 @@ namespace SalesTracker.Client.Pages.ProductSubs
         private void RenderRow(RenderTreeBuilder builder, ProductSub context)
         {
             builder.OpenComponent<MudTd>(70);
-            builder.AddComponentParameter(71, "DataLabel", "Type");
+            builder.AddComponentParameter(71, "DataLabel", "Name");
             builder.AddAttribute(72, "ChildContent", (RenderFragment)(cell => cell.AddContent(73, context.Label)));
             builder.CloseComponent();
 
             builder.OpenComponent<MudTd>(74);
-            builder.AddComponentParameter(75, "DataLabel", "Type");
+            builder.AddComponentParameter(75, "DataLabel", "Product");
             // Assumes Product is populated by the API response. A null Product would throw while
             // rendering.
             builder.AddAttribute(76, "ChildContent", (RenderFragment)(cell => cell.AddContent(77, context.Product.Name)));
             builder.CloseComponent();
 
             builder.OpenComponent<MudTd>(78);
-            builder.AddComponentParameter(79, "DataLabel", "Type");
+            builder.AddComponentParameter(79, "DataLabel", "Category");
             // Also requires Product.ProductCategory to be present in the payload.
             builder.AddAttribute(80, "ChildContent", (RenderFragment)(cell => cell.AddContent(81, context.Product.ProductCategory.Category)));
             builder.CloseComponent();
@@ -256,8 +256,8 @@ namespace SalesTracker.Client.Pages.ProductSubs
 
         /// <summary>
         /// The dialog receives the same object that is shown in the table row, not a copy. Any
-        /// edits it makes to that object can show in the row before the reload, even if the dialog
-        /// is then cancelled.
+        /// edits it makes to that object can show in the row until the reload that follows the
+        /// dialog, saved or cancelled.
         /// </summary>
         protected async Task Edit(ProductSub productSub)
         {
@@ -277,14 +277,12 @@ namespace SalesTracker.Client.Pages.ProductSubs
                 Position = DialogPosition.TopCenter
             };
 
-            var dialog = DialogService.ShowAsync<ProductSubCUComponent>("New", parameters, options);
+            var dialog = DialogService.ShowAsync<ProductSubCUComponent>("Edit", parameters, options);
             var result = await dialog;
-            // On a successful save the whole list is fetched again, so rows reflect the server
-            // state rather than the edited object.
-            if (!(await result.Result).Canceled)
-            {
-                await Initialized();
-            }
+            // Once the dialog closes, saved or cancelled, the whole list is fetched again, so rows
+            // reflect the server state rather than the edited object.
+            await result.Result;
+            await Initialized();
             StateHasChanged();
 
 

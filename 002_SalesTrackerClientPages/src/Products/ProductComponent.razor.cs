@@ -105,14 +105,11 @@ namespace SalesTracker.Client.Pages.Products
                 Position = DialogPosition.TopCenter
             };
 
-            var dialog = await DialogService.ShowAsync<ProductCUComponent>("New", parameters, options);
+            var dialog = await DialogService.ShowAsync<ProductCUComponent>("Edit", parameters, options);
             var result = await dialog.Result;
 
-            // As with creation, cancelling the dialog skips the server round trip.
-            if (!result.Canceled)
-            {
-                await Initialized();
-            }
+            // Unlike creation, a cancelled edit reloads too: the dialog edited the row's own object.
+            await Initialized();
 
             StateHasChanged();
         }
@@ -141,10 +138,17 @@ namespace SalesTracker.Client.Pages.Products
             {
                 // Runs only after the user confirms; the product is identified solely by its Id in
                 // the query string.
-                await http.DeleteAsync($"/api/Products/DeleteProduct?id={product.Id}");
+                var response = await http.DeleteAsync($"/api/Products/DeleteProduct?id={product.Id}");
 
-                // The success message and the reload below follow the request in every case.
-                SnackBar.Add("Successfully Deleted!", severity: Severity.Success);
+                // The message follows the response status; the reload below follows in every case.
+                if (response.IsSuccessStatusCode)
+                {
+                    SnackBar.Add("Successfully Deleted!", severity: Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
 
                 await Initialized();
             }

@@ -225,7 +225,7 @@ namespace SalesTracker.Client.Pages.Reports
                 // container, so both can be open at the same time.
                 details.OpenComponent<MudExpansionPanel>(0);
                 details.AddComponentParameter(1, "Text", "Sales Orders");
-                details.AddComponentParameter(2, "Style", "background-color:#ffg");
+                details.AddComponentParameter(2, "Style", "background-color:#fff");
                 details.AddAttribute(3, "ChildContent", RenderSalesOrders(itineraryTracker.SalesOrders));
                 details.CloseComponent();
 

@@ -247,7 +247,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
         protected async Task Edit(SalesOrderItem salesOrderItem)
         {
             // The row item itself is handed to the dialog, not a copy, so edits in the dialog show
-            // in the table even if the dialog is cancelled.
+            // in the table until the list reloads when the dialog closes.
             SalesOrderItem = salesOrderItem;
             // This flag is set before the dialog opens so the dialog receives it as "_isEditMode".
             _isEditMode = true;
@@ -265,10 +265,16 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
             // the close button both count as cancel.
             if (!dialog.Canceled)
             {
-                // The response is not inspected, so the success message and reload follow whatever
-                // status the server returns.
-                await http.DeleteAsync($"/api/SalesOrderItems/DeleteSalesOrderItem?id={salesOrderItem.Id}");
-                SnackBar.Add("Successfully Deleted!", Severity.Success);
+                // The message follows the status the server returns; the reload follows either way.
+                var response = await http.DeleteAsync($"/api/SalesOrderItems/DeleteSalesOrderItem?id={salesOrderItem.Id}");
+                if (response.IsSuccessStatusCode)
+                {
+                    SnackBar.Add("Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
                 await Initialized();
             }
 
@@ -302,13 +308,12 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
             };
 
             var options = new DialogOptions { CloseOnEscapeKey = true };
-            // The dialog title is always "New", even when it opens from Edit.
-            var dialog = await DialogService.ShowAsync<SaleOrderItemCUComponent>("New", parameters, options);
+            var dialog = await DialogService.ShowAsync<SaleOrderItemCUComponent>(_isEditMode ? "Edit" : "New", parameters, options);
             var result = await dialog.Result;
 
-            // The list is reloaded only after the dialog confirms; after a cancel it stays as it
-            // was.
-            if (!result!.Canceled)
+            // The list is reloaded after the dialog confirms, and after a cancelled edit, whose
+            // dialog changed the row in place; after a cancelled New it stays as it was.
+            if (!result!.Canceled || _isEditMode)
             {
                 await Initialized();
             }

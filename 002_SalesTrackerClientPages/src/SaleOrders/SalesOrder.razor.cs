@@ -161,7 +161,7 @@ namespace SalesTracker.Client.Pages.SaleOrders
             AddCell(builder, "Negotiated Margine", cell => cell.AddContent(0, context.NegotiatedMargin));
             // A missing delivery date is shown as the short date of default(DateTime), not left
             // blank.
-            AddCell(builder, "Delivery Expected Date", cell => cell.AddContent(0, context.DeliveryExpectedDate.GetValueOrDefault().ToShortDateString()));
+            AddCell(builder, "Delivery Expected Date", cell => cell.AddContent(0, context.DeliveryExpectedDate?.ToShortDateString()));
             AddCell(builder, "Action", cell =>
             {
                 AddIconButton(cell, Icons.Material.Filled.Edit, Color.Primary, onClick: () => Edit(context));
@@ -233,7 +233,7 @@ namespace SalesTracker.Client.Pages.SaleOrders
         protected async Task Edit(SalesOrder salesOrder)
         {
             // The row's own instance is handed on, not a copy, so edits made in the dialog act on
-            // the object the table is showing.
+            // the object the table is showing until the list reloads when the dialog closes.
             SalesOrder = salesOrder;
             _isEditMode = true;
             await CustomerTypeCU(salesOrder);
@@ -264,8 +264,15 @@ namespace SalesTracker.Client.Pages.SaleOrders
             {
                 // After a confirmed delete, the whole list is fetched again rather than removing
                 // the row locally, so the table mirrors the server.
-                await http.DeleteAsync($"/api/SalesOrders/DeleteSalesOrder?id={salesOrder.Id}");
-                SnackBar.Add("Successfully Deleted!", Severity.Success);
+                var response = await http.DeleteAsync($"/api/SalesOrders/DeleteSalesOrder?id={salesOrder.Id}");
+                if (response.IsSuccessStatusCode)
+                {
+                    SnackBar.Add("Successfully Deleted!", Severity.Success);
+                }
+                else
+                {
+                    SnackBar.Add("Delete failed!", Severity.Error);
+                }
                 await Initialized();
             }
         }
@@ -296,12 +303,12 @@ namespace SalesTracker.Client.Pages.SaleOrders
                 CloseOnEscapeKey = true,
             };
 
-            var dialog = await DialogService.ShowAsync<SaleOrderCUComponent>("New", param, options);
+            var dialog = await DialogService.ShowAsync<SaleOrderCUComponent>(_isEditMode ? "Edit" : "New", param, options);
             var result = await dialog.Result;
 
-            // The list is reloaded only when the dialog was confirmed. The re-render below happens
-            // in either case.
-            if (result.Canceled == false)
+            // The list is reloaded when the dialog was confirmed, or after an edit, whose dialog
+            // changed the row in place. The re-render below happens in either case.
+            if (result.Canceled == false || _isEditMode)
             {
                 await Initialized();
             }

@@ -173,7 +173,7 @@ public class StockStatusComponent : ComponentBase
             stockStatus.ProductSub.Label,
             stockStatus.ShelfQty,
             stockStatus.MiniStoreQty,
-            stockStatus.ExpiryDate.GetValueOrDefault().ToShortDateString()
+            stockStatus.ExpiryDate?.ToShortDateString()
         };
 
         foreach (var value in values)
@@ -252,7 +252,7 @@ public class StockStatusComponent : ComponentBase
     protected async Task Edit(StockStatus stockStatus)
     {
         // This is the same instance the table row displays, so changes made in the dialog show in
-        // the row before any reload.
+        // the row until the reload that follows the dialog.
         StockStatus = stockStatus;
         _isEditMode = true;
         await CustomerTypeCU(stockStatus);
@@ -321,14 +321,14 @@ public class StockStatusComponent : ComponentBase
 
         // The outer await opens the dialog. The inner one waits for the dialog to close.
         var result = await (await DialogService
-            .ShowAsync<StockStatusCUComponent>("New", parameters, options))
+            .ShowAsync<StockStatusCUComponent>(_isEditMode ? "Edit" : "New", parameters, options))
             .Result;
 
-        if (!result.Canceled)
+        if (!result.Canceled || _isEditMode)
         {
 
-            // Reloads only when the dialog was confirmed. A cancel leaves the current list as it
-            // is.
+            // Reloads when the dialog was confirmed, or after an edit, whose dialog changed the row
+            // in place. A cancelled New leaves the current list as it is.
             await Initialized();
         }
 
