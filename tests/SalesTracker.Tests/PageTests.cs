@@ -38,12 +38,12 @@ namespace SalesTracker.Tests
         /// Takes the row that shows the text out of the database, then deletes it on the page: the
         /// page must tell that the server refused.
         /// </summary>
-        private static void RefusesDelete(BunitContext context, IRenderedComponent<IComponent> page, IRenderedComponent<IComponent> dialogs, string text, Action remove, int deleteButton = 1)
+        private static void RefusesDelete(BunitContext context, IRenderedComponent<IComponent> page, IRenderedComponent<IComponent> dialogs, string text, Action remove)
         {
             context.Services.GetRequiredService<ISnackbar>().Clear();
             page.WaitForState(() => page.Markup.Contains(text));
             remove();
-            page.PressInRow(text, deleteButton);
+            page.PressInRow(text, 1);
             dialogs.WaitForAssertion(() => dialogs.Press("Delete"));
             page.WaitForAssertion(() => Assert.Contains("Delete failed!", context.Snackbars()));
             Assert.DoesNotContain("Successfully Deleted!", context.Snackbars());
@@ -53,12 +53,12 @@ namespace SalesTracker.Tests
         /// Takes the row that shows the text out of the database, then saves it through its edit
         /// form: the form must stay open and tell that the server refused.
         /// </summary>
-        private static void RefusesSave(BunitContext context, IRenderedComponent<IComponent> page, IRenderedComponent<IComponent> form, string text, Action remove, int editButton = 0)
+        private static void RefusesSave(BunitContext context, IRenderedComponent<IComponent> page, IRenderedComponent<IComponent> form, string text, Action remove)
         {
             context.Services.GetRequiredService<ISnackbar>().Clear();
             page.WaitForState(() => page.Markup.Contains(text));
             remove();
-            page.PressInRow(text, editButton);
+            page.PressInRow(text, 0);
             form.WaitForElement("form");
             form.Find("form").Submit();
             form.WaitForAssertion(() => Assert.Contains("Save failed!", context.Snackbars()));
@@ -80,7 +80,6 @@ namespace SalesTracker.Tests
             page.Find("form").Submit();
             page.WaitForAssertion(() => Assert.Contains(_name, page.TableText()));
         }
-
 
         [Fact]
         public async Task Customer_type_page_says_so_when_the_server_refuses_a_delete_or_a_save()
@@ -111,7 +110,6 @@ namespace SalesTracker.Tests
 
             page.WaitForAssertion(() => Assert.Contains($"{_name}Type{_name}", page.TableText()));
         }
-
 
         [Fact]
         public async Task Customer_page_says_so_when_the_server_refuses_a_delete_or_a_save()
@@ -145,7 +143,6 @@ namespace SalesTracker.Tests
             page.WaitForAssertion(() => Assert.Contains($"CornerShopRetail{_name}TestCity", page.TableText()));
         }
 
-
         [Fact]
         public async Task Branch_form_stays_open_and_says_so_when_the_server_refuses_the_save()
         {
@@ -175,7 +172,6 @@ namespace SalesTracker.Tests
             page.WaitForAssertion(() => Assert.Contains(page.Instance.Countries.Single().Provinces.SelectMany(p => p.Districts),
                 d => d.Id == colombo && d.ShippingLocations.Any(c => c.City == _name)));
         }
-
 
         [Fact]
         public async Task City_page_says_so_when_the_server_refuses_a_delete_or_a_save()
@@ -231,7 +227,6 @@ namespace SalesTracker.Tests
             dialogs.Find("form").Submit();
             brands.WaitForAssertion(() => Assert.Contains("Brand" + _name, brands.TableText()));
         }
-
 
         [Fact]
         public async Task Category_product_sub_product_and_brand_pages_say_so_when_the_server_refuses_a_delete_or_a_save()
@@ -293,7 +288,6 @@ namespace SalesTracker.Tests
             Assert.Equal((admin.Id, 1200, "6.5,79.75"), (plan.AssigneeId.Value, plan.StartOdometerReading.Value, plan.StartLatLng));
         }
 
-
         [Fact]
         public async Task Plan_form_stays_open_and_says_so_when_the_server_refuses_the_save()
         {
@@ -342,7 +336,6 @@ namespace SalesTracker.Tests
             Assert.Contains("30days3.5", page.TableText());
         }
 
-
         [Fact]
         public async Task Sales_order_dialog_stays_open_and_says_so_when_the_server_refuses_the_save()
         {
@@ -374,7 +367,6 @@ namespace SalesTracker.Tests
 
             page.WaitForAssertion(() => Assert.Contains($"Milk{_name}7", page.TableText()));
         }
-
 
         [Fact]
         public async Task Sales_order_item_dialog_stays_open_and_says_so_when_the_server_refuses_the_save()
@@ -409,7 +401,6 @@ namespace SalesTracker.Tests
 
             page.WaitForAssertion(() => Assert.Contains($"{_name}Milk1L116", page.TableText()));
         }
-
 
         [Fact]
         public async Task Stock_status_page_says_so_when_the_server_refuses_a_delete_or_a_save()
@@ -497,6 +488,5 @@ namespace SalesTracker.Tests
             dialogs.WaitForAssertion(() => Assert.Contains("Save failed!", context.Snackbars()));
             Assert.False(page.Instance.ItineraryTrackers.Single().isCompleted);
         }
-
     }
 }

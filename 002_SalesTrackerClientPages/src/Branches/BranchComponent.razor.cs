@@ -88,14 +88,7 @@ namespace SalesTracker.Client.Pages.Branches
             {
                 var deleteresponse = await http.DeleteAsync($"/api/branches/DeleteBranch?id={branch.Id}");
                 // The notice follows the status the delete response carries.
-                if (deleteresponse.IsSuccessStatusCode)
-                {
-                    SnackBar.Add("Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(deleteresponse);
 
                 await Initialized();
             }

@@ -334,7 +334,7 @@ namespace SalesTracker.Client.Pages.Cities
             };
             var options = new DialogOptions() { CloseOnEscapeKey = true, Position = DialogPosition.TopCenter };
             var dialog = await DialogService.ShowAsync<CityCUComponent>("Edit", parameters, options);
-            var result = await dialog.Result;
+            await dialog.Result;
 
             // A reload after the edit, saved or cancelled, replaces the whole tree. This drops any
             // object the dialog changed in place along with the rest of the old data.
@@ -369,14 +369,7 @@ namespace SalesTracker.Client.Pages.Cities
 
                 // The message follows the server's answer, and the list is then rebuilt from the
                 // server.
-                if (response.IsSuccessStatusCode)
-                {
-                    SnackBar.Add("Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(response);
 
                 await Initialized();
             }

@@ -82,14 +82,7 @@ namespace SalesTracker.Client.Pages.CustomerTypes
             {
                 var response = await http.DeleteAsync($"/api/CustomerTypes/DeleteCustomerType?id={customerType.Id}");
 
-                if (response.IsSuccessStatusCode)
-                {
-                    SnackBar.Add($"Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(response);
                 await Initialized();
             }
 

@@ -267,14 +267,7 @@ namespace SalesTracker.Client.Pages.Customers
             {
                 // The message follows the status the server returns.
                 var response = await http.DeleteAsync($"/api/Customers/DeleteCustomer?id={customer.Id}");
-                if (response.IsSuccessStatusCode)
-                {
-                    SnackBar.Add("Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(response);
                 await Initialized();
             }
 

@@ -109,14 +109,7 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
                 // The list is reloaded after the delete request whatever its response, so a failed
                 // delete leaves the row visible on reload, and the message says which it was.
                 var response = await http.DeleteAsync($"/api/ItineraryPlans/DeleteItineraryPlan?id={itineraryPlan.Id}");
-                if (response.IsSuccessStatusCode)
-                {
-                    SnackBar.Add($"Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(response);
                 await Initialized();
             }
         }

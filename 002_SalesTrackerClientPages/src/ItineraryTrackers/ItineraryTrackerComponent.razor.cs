@@ -119,14 +119,7 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
             if (!result.Canceled)
             {
                 var response = await http.DeleteAsync($"/api/ItineraryTrackers/DeleteItineraryTracker?id={itineraryTracker.Id}");
-                if (response.IsSuccessStatusCode)
-                {
-                    SnackBar.Add("Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(response);
                 await Initialized();
             }
         }

@@ -260,7 +260,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
                     Position = DialogPosition.TopCenter
                 };
             var dialog = await DialogService.ShowAsync<ProductBrandCUComponent>("Edit", parameters, options);
-            var result = await dialog.Result;
+            await dialog.Result;
             // A cancelled edit reloads too, since the dialog edited the row's own object.
             await Initialized();
             this.StateHasChanged();
@@ -290,14 +290,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
             {
                 // The message follows the response status; the reload happens either way.
                 var response = await http.DeleteAsync($"/api/ProductBrands/DeleteProductBrand?id={productBrand.Id}");
-                if (response.IsSuccessStatusCode)
-                {
-                    SnackBar.Add("Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(response);
                 await Initialized();
             }
         }

@@ -241,7 +241,7 @@ namespace SalesTracker.Client.Pages.ProductCategories
 
             var options = new DialogOptions { CloseOnEscapeKey = true, Position = DialogPosition.Center };
             var dialog = await DialogService.ShowAsync<ProductCategoryCUComponent>("Edit", parameters, options);
-            var result = await dialog.Result;
+            await dialog.Result;
 
             await Initialized();
             StateHasChanged();
@@ -266,14 +266,7 @@ namespace SalesTracker.Client.Pages.ProductCategories
                 // The message follows the response status; the reload afterwards shows what the
                 // server actually holds.
                 HttpResponseMessage webRes = await http.DeleteAsync($"/api/ProductCategories/DeleteProductCategory?id={productCategory.Id}");
-                if (webRes.IsSuccessStatusCode)
-                {
-                    SnackBar.Add("Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(webRes);
                 await Initialized();
             }
 

@@ -316,14 +316,7 @@ namespace SalesTracker.Client.Pages.ProductSubs
                 // The message follows the response status; the reload follows whenever the
                 // request itself completes.
                 var response = await http.DeleteAsync($"/api/ProductSubs/DeleteProductSub?id={productSub.Id}");
-                if (response.IsSuccessStatusCode)
-                {
-                    SnackBar.Add("Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(response);
                 // The reload drops the deleted row, because the list comes from the server and is
                 // not edited locally.
                 await Initialized();

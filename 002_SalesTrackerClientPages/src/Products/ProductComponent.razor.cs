@@ -106,7 +106,7 @@ namespace SalesTracker.Client.Pages.Products
             };
 
             var dialog = await DialogService.ShowAsync<ProductCUComponent>("Edit", parameters, options);
-            var result = await dialog.Result;
+            await dialog.Result;
 
             // Unlike creation, a cancelled edit reloads too: the dialog edited the row's own object.
             await Initialized();
@@ -141,14 +141,7 @@ namespace SalesTracker.Client.Pages.Products
                 var response = await http.DeleteAsync($"/api/Products/DeleteProduct?id={product.Id}");
 
                 // The message follows the response status; the reload below follows in every case.
-                if (response.IsSuccessStatusCode)
-                {
-                    SnackBar.Add("Successfully Deleted!", severity: Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(response);
 
                 await Initialized();
             }

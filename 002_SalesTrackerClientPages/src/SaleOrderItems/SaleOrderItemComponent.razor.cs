@@ -267,14 +267,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
             {
                 // The message follows the status the server returns; the reload follows either way.
                 var response = await http.DeleteAsync($"/api/SalesOrderItems/DeleteSalesOrderItem?id={salesOrderItem.Id}");
-                if (response.IsSuccessStatusCode)
-                {
-                    SnackBar.Add("Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(response);
                 await Initialized();
             }
 

@@ -265,14 +265,7 @@ namespace SalesTracker.Client.Pages.SaleOrders
                 // After a confirmed delete, the whole list is fetched again rather than removing
                 // the row locally, so the table mirrors the server.
                 var response = await http.DeleteAsync($"/api/SalesOrders/DeleteSalesOrder?id={salesOrder.Id}");
-                if (response.IsSuccessStatusCode)
-                {
-                    SnackBar.Add("Successfully Deleted!", Severity.Success);
-                }
-                else
-                {
-                    SnackBar.Add("Delete failed!", Severity.Error);
-                }
+                SnackBar.AddDeleteResult(response);
                 await Initialized();
             }
         }

@@ -277,14 +277,7 @@ public class StockStatusComponent : ComponentBase
         if (!result!.Canceled)
         {
             var response = await http.DeleteAsync($"/api/StocksStatus/DeleteStockStatus?id={stockStatus.Id}");
-            if (response.IsSuccessStatusCode)
-            {
-                SnackBar.Add("Successfully Deleted!", Severity.Success);
-            }
-            else
-            {
-                SnackBar.Add("Delete failed!", Severity.Error);
-            }
+            SnackBar.AddDeleteResult(response);
             // Reloads the whole list from the server instead of removing the row locally.
             await Initialized();
         }
