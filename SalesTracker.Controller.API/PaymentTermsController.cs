@@ -31,14 +31,14 @@ namespace SalesTracker.Controller.API
         [HttpGet]
         public async Task<ActionResult<PaymentTerm>> GetPaymentTerm(Guid id)
         {
-            var itineraryTracker = await _context.PaymentTerms.FindAsync(id);
+            var paymentTerm = await _context.PaymentTerms.FindAsync(id);
 
-            if (itineraryTracker == null)
+            if (paymentTerm == null)
             {
                 return NotFound();
             }
 
-            return itineraryTracker;
+            return paymentTerm;
         }
 
         [HttpPut]

@@ -30,7 +30,7 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
         /// <summary>
         /// True labels the confirm button "Start", false labels it "End".
         /// </summary>
-        [Parameter] public bool _isTripStrat { get; set; } = false;
+        [Parameter] public bool _isTripStart { get; set; } = false;
         [Parameter, EditorRequired]
         public int OdoMeterReading { get; set; }
 
@@ -101,7 +101,7 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
                             actionsBuilder.AddComponentParameter(35, "Class", "ml-auto");
                             actionsBuilder.AddAttribute(36, "ChildContent", (RenderFragment)(textBuilder =>
                             {
-                                textBuilder.AddContent(37, _isTripStrat ? "Start" : "End");
+                                textBuilder.AddContent(37, _isTripStart ? "Start" : "End");
                             }));
                             actionsBuilder.CloseComponent();
                         }));

@@ -14,7 +14,7 @@ namespace SalesTracker.Client.Pages.ItineraryPlans;
 public class ItineraryPlanCUComponent : ComponentBase
 {
     [Parameter]
-    public EventCallback<ItineraryPlan> ItineraryPlanCu { get; set; }
+    public EventCallback<ItineraryPlan> ItineraryPlanCU { get; set; }
     
     [Parameter]
     public EventCallback ReturnBack { get; set; }
@@ -179,7 +179,7 @@ public class ItineraryPlanCUComponent : ComponentBase
         }
         // Fires only after the server saved the plan. It hands back the same instance that was
         // bound to the form.
-        await ItineraryPlanCu.InvokeAsync(ItineraryPlan);
+        await ItineraryPlanCU.InvokeAsync(ItineraryPlan);
         StateHasChanged();
     }
 

@@ -67,7 +67,7 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
         /// Called by the form when a save finishes: the list is refreshed first, then the form
         /// state is cleared so the table view returns.
         /// </summary>
-        protected async Task BranchCU(ItineraryPlan itineraryPlan)
+        protected async Task ItineraryPlanCU(ItineraryPlan itineraryPlan)
         {
             await Initialized();
             StateHasChanged();
@@ -135,17 +135,17 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
             StateHasChanged();
         }
 
-        protected async Task Trip(ItineraryPlan itineraryPlan , bool isTripStrat)
+        protected async Task Trip(ItineraryPlan itineraryPlan , bool isTripStart)
         {
             var parameters = new DialogParameters<GetOdoMeterReadingComponent>();
-            parameters.Add("_isTripStrat", isTripStrat);
+            parameters.Add("_isTripStart", isTripStart);
             var options = new DialogOptions
             {
                 CloseOnEscapeKey = true,
                 Position = DialogPosition.TopCenter
             };
 
-            var dialog = await DialogService.ShowAsync<GetOdoMeterReadingComponent>(isTripStrat ? "Start Trip" : "End Trip", parameters, options);
+            var dialog = await DialogService.ShowAsync<GetOdoMeterReadingComponent>(isTripStart ? "Start Trip" : "End Trip", parameters, options);
             var result = await dialog.Result;
             
 
@@ -155,7 +155,7 @@ namespace SalesTracker.Client.Pages.ItineraryPlans
                 // never asks the browser for the device position.
                 GeoLocationDto geoLocation = await JSRuntime.InvokeAsync<GeoLocationDto>("getGeoLocation");
 
-                if (isTripStrat)
+                if (isTripStart)
                 {
                     // The dialog's Data is parsed as a whole number; a cancelled dialog never
                     // reaches here, but non-numeric or empty text throws before anything is saved.

@@ -170,19 +170,19 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
         /// </summary>
         private async Task Add()
         {
-            List<ItineraryTracker> ItineraryTrackers = new List<ItineraryTracker>();
+            List<ItineraryTracker> itineraryTrackers = new List<ItineraryTracker>();
 
             foreach (var branch in SelectedBranches)
             {
-                var IT = new ItineraryTracker();
-                IT.BranchId = branch.Id;
-                IT.ItineraryPlanId = ItineraryPlanId;
-                ItineraryTrackers.Add(IT);
+                var itineraryTracker = new ItineraryTracker();
+                itineraryTracker.BranchId = branch.Id;
+                itineraryTracker.ItineraryPlanId = ItineraryPlanId;
+                itineraryTrackers.Add(itineraryTracker);
 
             }
 
             // A rejected list keeps the dialog open and says so.
-            var response = await http.PostAsJsonAsync("api/ItineraryTrackers/PostItineraryTrackers", ItineraryTrackers);
+            var response = await http.PostAsJsonAsync("api/ItineraryTrackers/PostItineraryTrackers", itineraryTrackers);
             if (!response.IsSuccessStatusCode)
             {
                 SnackBar.Add("Save failed!", Severity.Error);

@@ -102,7 +102,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
                         paper.AddAttribute(12, "Variant", Variant.Filled);
                         // The new brand is a fresh empty entity each click, so a cancelled create
                         // never leaves half-typed values behind for the next one.
-                        paper.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CustomerTypeCU(new SalesTracker.Shared.Entities.ProductBrand())));
+                        paper.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ProductBrandCU(new SalesTracker.Shared.Entities.ProductBrand())));
                         paper.AddAttribute(14, "StartIcon", Icons.Material.Filled.Add);
                         paper.AddAttribute(15, "Color", Color.Primary);
                         paper.AddAttribute(16, "Size", Size.Small);
@@ -216,7 +216,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
         /// Create handler: the caller supplies a new entity, and edit mode is forced off so the
         /// dialog posts instead of puts.
         /// </summary>
-        protected async Task CustomerTypeCU(SalesTracker.Shared.Entities.ProductBrand productBrand)
+        protected async Task ProductBrandCU(SalesTracker.Shared.Entities.ProductBrand productBrand)
         {
             _isEditMode = false; //mark as create mode
 

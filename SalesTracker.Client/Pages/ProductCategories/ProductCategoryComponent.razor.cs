@@ -102,7 +102,7 @@ namespace SalesTracker.Client.Pages.ProductCategories
                         paper.AddAttribute(12, "Variant", Variant.Filled);
                         // A fresh category goes to the dialog, so "New" never starts from a row
                         // that was edited before.
-                        paper.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CustomerTypeCU(new ProductCategory())));
+                        paper.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ProductCategoryCU(new ProductCategory())));
                         paper.AddAttribute(14, "StartIcon", AddIcon);
                         paper.AddAttribute(15, "Color", Color.Primary);
                         paper.AddAttribute(16, "Size", Size.Small);
@@ -206,7 +206,7 @@ namespace SalesTracker.Client.Pages.ProductCategories
         /// Opens the dialog in create mode. The dialog posts the category itself; this page only
         /// reloads if the dialog closed with a result.
         /// </summary>
-        protected async Task CustomerTypeCU(ProductCategory productCategory)
+        protected async Task ProductCategoryCU(ProductCategory productCategory)
         {
             _isEditMode = false;
             var parameters = new DialogParameters<ProductCategoryCUComponent>
@@ -265,8 +265,8 @@ namespace SalesTracker.Client.Pages.ProductCategories
             {
                 // The message follows the response status; the reload afterwards shows what the
                 // server actually holds.
-                HttpResponseMessage webRes = await http.DeleteAsync($"/api/ProductCategories/DeleteProductCategory?id={productCategory.Id}");
-                SnackBar.AddDeleteResult(webRes);
+                HttpResponseMessage response = await http.DeleteAsync($"/api/ProductCategories/DeleteProductCategory?id={productCategory.Id}");
+                SnackBar.AddDeleteResult(response);
                 await Initialized();
             }
 

@@ -91,7 +91,7 @@ namespace SalesTracker.Client.Pages.ProductSubs
                         paper.AddComponentParameter(32, "Variant", Variant.Filled);
                         // Always passes a new, empty ProductSub, so the dialog starts from blank
                         // fields.
-                        paper.AddComponentParameter(33, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CustomerTypeCU(new ProductSub())));
+                        paper.AddComponentParameter(33, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ProductSubCU(new ProductSub())));
                         paper.AddComponentParameter(34, "StartIcon", Icons.Material.Filled.Add);
                         paper.AddComponentParameter(35, "Color", Color.Primary);
                         paper.AddComponentParameter(36, "Size", Size.Small);
@@ -226,7 +226,7 @@ namespace SalesTracker.Client.Pages.ProductSubs
         /// Opens the dialog in create mode. The toolbar always passes a fresh ProductSub, so
         /// nothing in the list is touched.
         /// </summary>
-        protected async Task CustomerTypeCU (ProductSub productSub)
+        protected async Task ProductSubCU(ProductSub productSub)
         {
             // Resetting the flag here means a previous Edit call cannot leak edit mode into a
             // create.

@@ -54,7 +54,7 @@ namespace SalesTracker.Client.Pages.Products
 
         public bool _isCreateMode;
 
-        protected async Task CustomerTypeCU(Product product)
+        protected async Task ProductCU(Product product)
         {
             // The new-product path always sends false, so the dialog receives edit mode false
             // together with the blank Product from the New button.

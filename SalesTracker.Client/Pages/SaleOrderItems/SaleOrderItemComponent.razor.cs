@@ -107,7 +107,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
                     paper.AddComponentParameter(3, "Variant", Variant.Filled);
                     // A fresh item is passed here and _isEditMode is cleared, so the dialog adds a
                     // new item even after an Edit.
-                    paper.AddComponentParameter(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _isEditMode = false; return CustomerTypeCU(new SalesOrderItem()); }));
+                    paper.AddComponentParameter(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _isEditMode = false; return SalesOrderItemCU(new SalesOrderItem()); }));
                     paper.AddComponentParameter(5, "StartIcon", Icons.Material.Filled.Add);
                     paper.AddComponentParameter(6, "Color", Color.Primary);
                     paper.AddComponentParameter(7, "Size", Size.Small);
@@ -251,19 +251,19 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
             SalesOrderItem = salesOrderItem;
             // This flag is set before the dialog opens so the dialog receives it as "_isEditMode".
             _isEditMode = true;
-            await CustomerTypeCU(salesOrderItem);
+            await SalesOrderItemCU(salesOrderItem);
         }
         protected async Task Delete(SalesOrderItem salesOrderItem)
         {
-            var MPI = new DialogParameters<MudDialogComponent>();
-            MPI.Add(x => x.ContentText, "Do you really want to delete these records? This process cannot be undone.");
-            MPI.Add(x => x.ButtonText, $"Delete");
-            MPI.Add(x => x.Color, Color.Error);
+            var parameters = new DialogParameters<MudDialogComponent>();
+            parameters.Add(x => x.ContentText, "Do you really want to delete these records? This process cannot be undone.");
+            parameters.Add(x => x.ButtonText, $"Delete");
+            parameters.Add(x => x.Color, Color.Error);
             var options = new DialogOptions { CloseOnEscapeKey = true, CloseButton = true, MaxWidth = MaxWidth.ExtraSmall, Position = DialogPosition.TopCenter };
-            var dialog = await DialogService.Show<MudDialogComponent>("Delete", MPI, options).Result;
+            var result = await DialogService.Show<MudDialogComponent>("Delete", parameters, options).Result;
             // The record is removed only when the confirmation dialog was not cancelled; Escape or
             // the close button both count as cancel.
-            if (!dialog.Canceled)
+            if (!result.Canceled)
             {
                 // The message follows the status the server returns; the reload follows either way.
                 var response = await http.DeleteAsync($"/api/SalesOrderItems/DeleteSalesOrderItem?id={salesOrderItem.Id}");
@@ -288,7 +288,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
             StateHasChanged();
         }
 
-        private async Task CustomerTypeCU(SalesOrderItem salesOrderItem)
+        private async Task SalesOrderItemCU(SalesOrderItem salesOrderItem)
         {
             // The parent order id is stamped on the item before the dialog opens, so a new item is
             // tied to this order and an edited one keeps it.

@@ -94,7 +94,7 @@ namespace SalesTracker.Client.Pages.SaleOrders
                         paper.CloseComponent();
                         paper.OpenComponent<MudButton>(2);
                         paper.AddComponentParameter(3, "Variant", Variant.Filled);
-                        paper.AddComponentParameter(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _isEditMode = false; return CustomerTypeCU(new SalesOrder()); }));
+                        paper.AddComponentParameter(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _isEditMode = false; return SalesOrderCU(new SalesOrder()); }));
                         paper.AddComponentParameter(5, "StartIcon", Icons.Material.Filled.Add);
                         paper.AddComponentParameter(6, "Color", Color.Primary);
                         paper.AddComponentParameter(7, "Size", Size.Small);
@@ -236,7 +236,7 @@ namespace SalesTracker.Client.Pages.SaleOrders
             // the object the table is showing until the list reloads when the dialog closes.
             SalesOrder = salesOrder;
             _isEditMode = true;
-            await CustomerTypeCU(salesOrder);
+            await SalesOrderCU(salesOrder);
         }
         protected async Task Delete(SalesOrder salesOrder)
         {
@@ -258,9 +258,9 @@ namespace SalesTracker.Client.Pages.SaleOrders
 
             // Awaiting Result blocks until the confirmation dialog closes. Canceled is false only
             // when the user confirmed.
-            var dialog = await DialogService.Show<MudDialogComponent>("Delete", param, options).Result;
+            var result = await DialogService.Show<MudDialogComponent>("Delete", param, options).Result;
 
-            if (dialog.Canceled == false)
+            if (result.Canceled == false)
             {
                 // After a confirmed delete, the whole list is fetched again rather than removing
                 // the row locally, so the table mirrors the server.
@@ -279,7 +279,7 @@ namespace SalesTracker.Client.Pages.SaleOrders
             _isCreateMode = false;
             StateHasChanged();
         }
-        private async Task CustomerTypeCU(SalesOrder salesOrder)
+        private async Task SalesOrderCU(SalesOrder salesOrder)
         {
             // The order is stamped with this visit's tracker id before the dialog opens, so both
             // new and edited orders stay attached to the current visit.

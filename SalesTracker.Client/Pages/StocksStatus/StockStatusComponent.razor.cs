@@ -108,7 +108,7 @@ public class StockStatusComponent : ComponentBase
                 paper.AddAttribute(10, "Variant", Variant.Filled);
                 // A fresh StockStatus on each click makes the dialog open on an empty entry rather
                 // than the last row edited.
-                paper.AddAttribute(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _isEditMode = false; return CustomerTypeCU(new StockStatus()); }));
+                paper.AddAttribute(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _isEditMode = false; return StockStatusCU(new StockStatus()); }));
                 paper.AddAttribute(12, "StartIcon", Icons.Material.Filled.Add);
                 paper.AddAttribute(13, "Color", Color.Primary);
                 paper.AddAttribute(14, "Size", Size.Small);
@@ -255,7 +255,7 @@ public class StockStatusComponent : ComponentBase
         // the row until the reload that follows the dialog.
         StockStatus = stockStatus;
         _isEditMode = true;
-        await CustomerTypeCU(stockStatus);
+        await StockStatusCU(stockStatus);
 
 
     }
@@ -294,7 +294,7 @@ public class StockStatusComponent : ComponentBase
         StateHasChanged();
     }
 
-    private async Task CustomerTypeCU(StockStatus stockStatus)
+    private async Task StockStatusCU(StockStatus stockStatus)
     {
 
         // Ties both new and edited entries to the tracker from the route before the dialog opens.
