@@ -43,11 +43,9 @@ namespace SalesTracker.Client.Pages.Branches
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            var customers= await http.GetFromJsonAsync<List<Customer>>("/api/Customers/GetCustomers");
-            this.Customers = customers;
+            this.Customers = await http.GetFromJsonAsync<List<Customer>>("/api/Customers/GetCustomers");
 
-            var shippingLocations = await http.GetFromJsonAsync<List<ShippingLocation>>("/api/ShippingLocations/GetShippingLocations");
-            this.ShippingLocations = shippingLocations;
+            this.ShippingLocations = await http.GetFromJsonAsync<List<ShippingLocation>>("/api/ShippingLocations/GetShippingLocations");
             StateHasChanged();
         }
 

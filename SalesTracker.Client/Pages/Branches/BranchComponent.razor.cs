@@ -41,8 +41,7 @@ namespace SalesTracker.Client.Pages.Branches
         protected async Task Initialized()
         {
             // Branches stays null until this returns, and the table renders before then.
-            var response = await http.GetFromJsonAsync<List<Branch>>("/api/branches/Getbranches");
-            Branches = response;
+            Branches = await http.GetFromJsonAsync<List<Branch>>("/api/branches/Getbranches");
             StateHasChanged();
         }
 

@@ -37,9 +37,8 @@ namespace SalesTracker.Client.Pages.Cities
             // Runs before the form is usable; until the GET finishes, Districts is the empty list,
             // so the district select renders with no items. If the server returns null JSON,
             // Districts becomes null and the select is hidden.
-            var district = await http.GetFromJsonAsync<List<District>>("api/Districts/GetDistricts");
+            Districts = await http.GetFromJsonAsync<List<District>>("api/Districts/GetDistricts");
 
-            Districts = district;
             StateHasChanged();
         }
 

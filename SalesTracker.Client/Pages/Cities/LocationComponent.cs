@@ -284,9 +284,8 @@ namespace SalesTracker.Client.Pages.Cities
         /// </summary>
         protected async Task Initialized()
         {
-            var roles = await http.GetFromJsonAsync<List<Country>>($"/api/Countries/GetCountries");
+            Countries = await http.GetFromJsonAsync<List<Country>>($"/api/Countries/GetCountries");
 
-            Countries = roles;
 
             // StateHasChanged is needed here because the reload is also called from dialog
             // handlers, after their own awaits. This makes sure the refreshed tree is rendered as

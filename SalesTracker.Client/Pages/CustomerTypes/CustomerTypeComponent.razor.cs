@@ -37,8 +37,7 @@ namespace SalesTracker.Client.Pages.CustomerTypes
         {
             // GetFromJsonAsync throws on a non-success status, so the list is left unchanged when
             // that happens.
-            var result = await http.GetFromJsonAsync<List<CustomerType>>("/api/CustomerTypes/GetCustomerTypes");
-            CustomerTypes = result!;
+            CustomerTypes = await http.GetFromJsonAsync<List<CustomerType>>("/api/CustomerTypes/GetCustomerTypes");
             StateHasChanged();
         }
         protected async Task CustomerTypeCU(CustomerType customerType)

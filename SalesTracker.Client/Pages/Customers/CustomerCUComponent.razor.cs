@@ -167,8 +167,7 @@ public class CustomerCUComponent : ComponentBase
         {
             // The first render happens while this request is pending. The list is replaced only
             // once it completes.
-            var customerTypes = await http.GetFromJsonAsync<List<CustomerType>>("/api/CustomerTypes/GetCustomerTypes");
-            CustomerTypes = customerTypes;
+            CustomerTypes = await http.GetFromJsonAsync<List<CustomerType>>("/api/CustomerTypes/GetCustomerTypes");
             StateHasChanged();
 
         }

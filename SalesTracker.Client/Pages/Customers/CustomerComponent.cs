@@ -214,8 +214,7 @@ namespace SalesTracker.Client.Pages.Customers
         protected async Task Initialized()
         {
             // A null JSON body leaves Customers null, and a non-success status throws here.
-            var response = await http.GetFromJsonAsync<List<Customer>>("/api/Customers/GetCustomers");
-            Customers = response;
+            Customers = await http.GetFromJsonAsync<List<Customer>>("/api/Customers/GetCustomers");
             StateHasChanged();
         }
 

@@ -151,9 +151,8 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
         {
             // GetFromJsonAsync throws on a non-success status and returns null for a JSON null
             // body, which would then reach the table as its Items.
-            var Fill = await http.GetFromJsonAsync<List<Branch>>("/api/Branches/GetBranches");
+            Branches = await http.GetFromJsonAsync<List<Branch>>("/api/Branches/GetBranches");
 
-            Branches = Fill;
 
             // Forces a re-render once the list arrives so the table shows the loaded rows.
             StateHasChanged();

@@ -50,10 +50,9 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            var response = await http.GetFromJsonAsync<List<Branch>>("/api/Branches/GetBranches");
-            // The null-forgiving operator only quiets the compiler. A JSON body of "null" would
-            // leave Branches null, and the render guard below then hides the customer select.
-            Branches = response!;
+            Branches = await http.GetFromJsonAsync<List<Branch>>("/api/Branches/GetBranches");
+            // A JSON body of "null" would leave Branches null, and the render guard below then
+            // hides the customer select.
             // This runs once, on initialization. If the parent later swaps in a different
             // ItineraryTracker or plan id, this copy is not repeated.
             ItineraryTracker.ItineraryPlanId = ItineraryPlanId;

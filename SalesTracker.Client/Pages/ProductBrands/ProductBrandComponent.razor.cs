@@ -205,8 +205,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
         { 
             // GetFromJsonAsync throws on a non-success status code, so a failed load surfaces as
             // an unhandled exception rather than an empty list.
-            var response = await http.GetFromJsonAsync<List<Shared.Entities.ProductBrand>>("/api/ProductBrands/GetProductBrands"); // Retrieve data from API
-            ProductBrands = response; //data append list
+            ProductBrands = await http.GetFromJsonAsync<List<Shared.Entities.ProductBrand>>("/api/ProductBrands/GetProductBrands"); // Retrieve data from API
             // Needed when called from the dialog and delete handlers after their awaits finish, so
             // the reloaded list is drawn.
             this.StateHasChanged(); //Trigger re-render

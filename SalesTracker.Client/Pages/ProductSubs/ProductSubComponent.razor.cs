@@ -215,8 +215,7 @@ namespace SalesTracker.Client.Pages.ProductSubs
             // GetFromJsonAsync throws on a non-success status, so a failed load faults
             // initialization and leaves ProductSubs unchanged. A "null" JSON body sets ProductSubs
             // to null.
-            var Get_productSubs = await http.GetFromJsonAsync<List<ProductSub>>("/api/ProductSubs/GetProductSubs");
-            ProductSubs = Get_productSubs;
+            ProductSubs = await http.GetFromJsonAsync<List<ProductSub>>("/api/ProductSubs/GetProductSubs");
             // Called explicitly because Initialized also runs after dialogs close, outside the
             // lifecycle's automatic re-render.
             StateHasChanged();

@@ -40,8 +40,7 @@ namespace SalesTracker.Client.Pages.Products
         {
             // Until this returns, ProductCategories stays null, so the markup hides the category
             // select.
-            var categories = await http.GetFromJsonAsync<List<ProductCategory>>("api/ProductCategories/GetProductCategories");
-            ProductCategories = categories;
+            ProductCategories = await http.GetFromJsonAsync<List<ProductCategory>>("api/ProductCategories/GetProductCategories");
         }
 
 

@@ -43,9 +43,8 @@ namespace SalesTracker.Client.Pages.Products
         {
             // Products stays null until this request completes, so the table first renders with no
             // items.
-            var result = await http.GetFromJsonAsync<List<Product>>("/api/Products/GetProducts");
+            Products = await http.GetFromJsonAsync<List<Product>>("/api/Products/GetProducts");
 
-            Products = result;
 
             StateHasChanged();
         }

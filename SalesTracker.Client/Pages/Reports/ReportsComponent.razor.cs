@@ -47,8 +47,7 @@ namespace SalesTracker.Client.Pages.Reports
             // GetFromJsonAsync throws on a non-success status, which fails initialization. A JSON
             // null body leaves ItineraryPlans null, and the render loop treats that as an empty
             // list.
-            List<ItineraryPlan> result = await http.GetFromJsonAsync<List<ItineraryPlan>>("/api/Reports/GetItineraryPlans");
-            ItineraryPlans = result;
+            ItineraryPlans = await http.GetFromJsonAsync<List<ItineraryPlan>>("/api/Reports/GetItineraryPlans");
 
 
             // The render after OnInitializedAsync completes would also show the data. This call

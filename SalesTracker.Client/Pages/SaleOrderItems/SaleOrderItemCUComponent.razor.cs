@@ -158,8 +158,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
         {
             // GetFromJsonAsync throws on a non-success status. If the body is JSON null,
             // ProductSubs stays null and the selector stays hidden.
-            var result = await http.GetFromJsonAsync<List<ProductSub>>($"api/ProductSubs/GetProductSubs");
-            ProductSubs = result;
+            ProductSubs = await http.GetFromJsonAsync<List<ProductSub>>($"api/ProductSubs/GetProductSubs");
             // Re-renders with the loaded list so the dropdown appears.
             StateHasChanged();
         }

@@ -236,9 +236,8 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
         /// </summary>
         protected async Task Initialized()
         {
-            var getSalesOrderItem = await http.GetFromJsonAsync<List<SalesOrderItem>>($"/api/SalesOrderItems/GetSalesOrderItems?SalesOrderId={SalesOrderId}");
-            // A null JSON body would leave the list null despite the null-forgiving operator.
-            SalesOrderItems = getSalesOrderItem!;
+            SalesOrderItems = await http.GetFromJsonAsync<List<SalesOrderItem>>($"/api/SalesOrderItems/GetSalesOrderItems?SalesOrderId={SalesOrderId}");
+            // A null JSON body would leave the list null.
             // StateHasChanged is needed when this runs from an event or dialog continuation, so
             // the table repaints with the new list.
             StateHasChanged();

@@ -32,11 +32,10 @@ namespace SalesTracker.Client.Pages.SaleOrders
         {
 
            
-            var paymentTerms = await http.GetFromJsonAsync<List<PaymentTerm>>("api/PaymentTerms/GetPaymentTerms");
+            PaymentTerms = await http.GetFromJsonAsync<List<PaymentTerm>>("api/PaymentTerms/GetPaymentTerms");
 
             // Until this is assigned the markup skips the payment-term select, so the form first
             // renders without it.
-            PaymentTerms = paymentTerms;
 
             StateHasChanged();
 

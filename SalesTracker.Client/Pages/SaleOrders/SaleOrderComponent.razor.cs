@@ -226,8 +226,7 @@ namespace SalesTracker.Client.Pages.SaleOrders
         protected async Task Initialized()
         {
             // Each call replaces SalesOrders wholesale with the server's list for this tracker.
-            var get = await http.GetFromJsonAsync<List<SalesOrder>>($"/api/SalesOrders/GetSalesOrders?ItineraryTrackerId={ItineraryTrackerId}");
-            SalesOrders = get!;
+            SalesOrders = await http.GetFromJsonAsync<List<SalesOrder>>($"/api/SalesOrders/GetSalesOrders?ItineraryTrackerId={ItineraryTrackerId}");
             StateHasChanged();
         }
         protected async Task Edit(SalesOrder salesOrder)

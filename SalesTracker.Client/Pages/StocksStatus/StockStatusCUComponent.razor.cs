@@ -242,12 +242,10 @@ namespace SalesTracker.Client.Pages.StocksStatus
         protected override async Task OnInitializedAsync()
         {
 
-            var productSubsResponse = await http.GetFromJsonAsync<List<ProductSub>>("api/ProductSubs/GetProductSubs");
-            ProductSubs = productSubsResponse;
+            ProductSubs = await http.GetFromJsonAsync<List<ProductSub>>("api/ProductSubs/GetProductSubs");
 
-            var productBrandsResponse = await http.GetFromJsonAsync<List<ProductBrand>>("api/ProductBrands/GetProductBrands");
+            ProductBrands = await http.GetFromJsonAsync<List<ProductBrand>>("api/ProductBrands/GetProductBrands");
 
-            ProductBrands = productBrandsResponse;
             // Re-renders once both lists are assigned, so the two selects appear together with the
             // loaded items.
             StateHasChanged();

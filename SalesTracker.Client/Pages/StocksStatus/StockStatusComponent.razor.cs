@@ -234,11 +234,9 @@ public class StockStatusComponent : ComponentBase
     {
 
         //get stocks status's record 
-        var stocksStatus = await http.GetFromJsonAsync<List<StockStatus>>($"/api/StocksStatus/GetStocksStatus?ItineraryTrackerId={ItineraryTrackerId}");
+        this.StocksStatus = await http.GetFromJsonAsync<List<StockStatus>>($"/api/StocksStatus/GetStocksStatus?ItineraryTrackerId={ItineraryTrackerId}");
 
-        // The null-forgiving operator hides a null response body. If the server sends null,
-        // StocksStatus stays null.
-        this.StocksStatus = stocksStatus!;
+        // If the server sends null, StocksStatus stays null.
 
 
 
