@@ -178,7 +178,7 @@ namespace SalesTracker.Client.Pages.Cities
                                                                 // example, a district with three cities shows 3, and
                                                                 // an empty district shows 0 while still rendering
                                                                 // its panel and an empty table.
-                                                                titleContent.AddComponentParameter(67, "Content", (object)district.ShippingLocations.Count());
+                                                                titleContent.AddComponentParameter(67, "Content", district.ShippingLocations.Count());
                                                                 titleContent.AddComponentParameter(68, "Color", Color.Primary);
                                                                 titleContent.AddComponentParameter(69, "Overlap", true);
                                                                 titleContent.AddComponentParameter(70, "Class", "d-flex ml-auto");
@@ -191,7 +191,7 @@ namespace SalesTracker.Client.Pages.Cities
                                                                 // The district's own collection is handed to the
                                                                 // table directly, so the table shows exactly what
                                                                 // the last reload returned.
-                                                                districtPanel.AddComponentParameter(73, "Items", (IEnumerable<ShippingLocation>)district.ShippingLocations);
+                                                                districtPanel.AddComponentParameter(73, "Items", district.ShippingLocations);
                                                                 districtPanel.AddComponentParameter(74, "Hover", true);
                                                                 districtPanel.AddComponentParameter(75, "Breakpoint", Breakpoint.Sm);
                                                                 districtPanel.AddComponentParameter(76, "HeaderContent", (RenderFragment)(tableHeader =>
@@ -284,7 +284,7 @@ namespace SalesTracker.Client.Pages.Cities
         /// </summary>
         protected async Task Initialized()
         {
-            Countries = await http.GetFromJsonAsync<List<Country>>($"/api/Countries/GetCountries");
+            Countries = await http.GetFromJsonAsync<List<Country>>("/api/Countries/GetCountries");
 
 
             // StateHasChanged is needed here because the reload is also called from dialog

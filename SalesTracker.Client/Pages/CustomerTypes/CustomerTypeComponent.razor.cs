@@ -61,8 +61,8 @@ namespace SalesTracker.Client.Pages.CustomerTypes
         protected async Task Delete(CustomerType customerType)
         {
             var parameters = new DialogParameters<MudDialogComponent>();
-            parameters.Add(x => x.ContentText, $"Do you really want to delete these records? This process cannot be undone.");
-            parameters.Add(x => x.ButtonText, $"Delete");
+            parameters.Add(x => x.ContentText, "Do you really want to delete these records? This process cannot be undone.");
+            parameters.Add(x => x.ButtonText, "Delete");
             parameters.Add(x => x.Color, Color.Error);
 
             var options = new DialogOptions()
@@ -89,7 +89,7 @@ namespace SalesTracker.Client.Pages.CustomerTypes
         protected async Task ReturnBack()
         {
             // Discards the form's object and reloads, so unsaved input is dropped when going back.
-            CustomerType = new()!;
+            CustomerType = new();
             _isEditMode = false;
             _isCreateMode = false;
             StateHasChanged();

@@ -123,9 +123,7 @@ public class CustomerCUComponent : ComponentBase
                                 foreach (var item in CustomerTypes)
                                 {
                                     select.OpenComponent<MudSelectItem<Guid?>>(47);
-                                    // The cast to Guid? keeps the item value type the same as the
-                                    // MudSelect<Guid?> it sits in.
-                                    select.AddComponentParameter(48, "Value", (Guid?)item.Id);
+                                    select.AddComponentParameter(48, "Value", item.Id);
                                     select.AddAttribute(49, "ChildContent", (RenderFragment)(option =>
                                     {
                                         option.AddContent(50, item.Type);

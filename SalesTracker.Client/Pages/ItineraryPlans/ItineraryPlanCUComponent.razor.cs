@@ -85,7 +85,7 @@ public class ItineraryPlanCUComponent : ComponentBase
         builder.AddAttribute(19, "ChildContent", (RenderFragment)(cardBuilder =>
         {
             cardBuilder.OpenComponent<EditForm>(20);
-            cardBuilder.AddAttribute(21, "Model", (object)ItineraryPlan);
+            cardBuilder.AddAttribute(21, "Model", ItineraryPlan);
             // Runs only after every validator in the form passes. An invalid name or date never
             // reaches the HTTP calls.
             cardBuilder.AddAttribute(22, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleValidSubmit));

@@ -63,7 +63,7 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
                 {
                     cardBuilder.OpenComponent<MudTable<Branch>>(5);
                     cardBuilder.AddComponentParameter(6, "Elevation", 0);
-                    cardBuilder.AddComponentParameter(7, "Items", (IEnumerable<Branch>)Branches);
+                    cardBuilder.AddComponentParameter(7, "Items", Branches);
                     cardBuilder.AddComponentParameter(8, "Breakpoint", Breakpoint.Sm);
                     cardBuilder.AddComponentParameter(9, "MultiSelection", true);
                     cardBuilder.AddComponentParameter(10, "Hover", true);

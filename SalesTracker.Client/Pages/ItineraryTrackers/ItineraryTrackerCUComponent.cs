@@ -172,7 +172,7 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
                                 foreach (var branch in Branches)
                                 {
                                     selectBuilder.OpenComponent<MudSelectItem<Guid?>>(34);
-                                    selectBuilder.AddComponentParameter(35, "Value", (Guid?)branch.Id);
+                                    selectBuilder.AddComponentParameter(35, "Value", branch.Id);
                                     selectBuilder.AddAttribute(36, "ChildContent", (RenderFragment)(optionBuilder =>
                                     {
                                         optionBuilder.AddContent(37, branch.BranchName);

@@ -54,7 +54,7 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
                     cardBuilder.OpenComponent<EditForm>(5);
                     // EditForm validates this model with data annotations; HandleValidSubmit runs
                     // only when validation passes.
-                    cardBuilder.AddComponentParameter(6, "Model", (object)ItineraryTracker);
+                    cardBuilder.AddComponentParameter(6, "Model", ItineraryTracker);
                     cardBuilder.AddComponentParameter(7, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleValidSubmit));
                     cardBuilder.AddAttribute(8, "ChildContent", (RenderFragment<EditContext>)(context => formBuilder =>
                     {

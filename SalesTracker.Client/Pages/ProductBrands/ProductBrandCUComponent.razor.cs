@@ -58,7 +58,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
                     card.OpenComponent<EditForm>(5);
                     // The form model is the parameter instance itself, so the text field writes
                     // straight into the caller's entity.
-                    card.AddAttribute(6, "Model", (object)ProductBrand);
+                    card.AddAttribute(6, "Model", ProductBrand);
                     card.AddAttribute(7, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleValidSubmit));
                     card.AddAttribute(8, "ChildContent", (RenderFragment<EditContext>)(editContext => form =>
                     {

@@ -113,7 +113,7 @@ namespace SalesTracker.Client.Pages.ProductCategories
             HttpResponseMessage response;
             if (!_isEditMode)
             {
-                response = await http.PostAsJsonAsync($"api/ProductCategories/PostProductCategory", ProductCategory);
+                response = await http.PostAsJsonAsync("api/ProductCategories/PostProductCategory", ProductCategory);
             }
             else
             {

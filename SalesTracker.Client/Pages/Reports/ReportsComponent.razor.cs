@@ -154,9 +154,8 @@ namespace SalesTracker.Client.Pages.Reports
             builder.CloseComponent();
 
             builder.OpenComponent<MudBadge>(40);
-            // A null ItineraryTrackers counts as 0, as RenderTrackers renders it as no visits. The
-            // count is boxed to object because the badge's Content parameter is typed object.
-            builder.AddComponentParameter(41, "Content", (object)(itineraryPlan.ItineraryTrackers?.Count() ?? 0));
+            // A null ItineraryTrackers counts as 0, as RenderTrackers renders it as no visits.
+            builder.AddComponentParameter(41, "Content", itineraryPlan.ItineraryTrackers?.Count() ?? 0);
             builder.AddComponentParameter(42, "Color", Color.Success);
             builder.AddComponentParameter(43, "Overlap", true);
             builder.AddComponentParameter(44, "Class", "d-flex ml-auto");

@@ -77,10 +77,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
                                     foreach (var item in ProductSubs)
                                     {
                                         selectBuilder.OpenComponent<MudSelectItem<Guid?>>(21);
-                                        // The cast makes the value a Guid?, matching the
-                                        // MudSelect<Guid?> type argument. A plain Guid would not
-                                        // bind as the Value parameter of MudSelectItem<Guid?>.
-                                        selectBuilder.AddComponentParameter(22, "Value", (Guid?)item.Id);
+                                        selectBuilder.AddComponentParameter(22, "Value", item.Id);
                                         selectBuilder.AddAttribute(23, "ChildContent", (RenderFragment)(itemBuilder =>
                                         {
                                             // Every variant must arrive with its Product
@@ -158,7 +155,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
         {
             // GetFromJsonAsync throws on a non-success status. If the body is JSON null,
             // ProductSubs stays null and the selector stays hidden.
-            ProductSubs = await http.GetFromJsonAsync<List<ProductSub>>($"api/ProductSubs/GetProductSubs");
+            ProductSubs = await http.GetFromJsonAsync<List<ProductSub>>("api/ProductSubs/GetProductSubs");
             // Re-renders with the loaded list so the dropdown appears.
             StateHasChanged();
         }
@@ -169,7 +166,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
             HttpResponseMessage response;
             if (!_isEditMode)
             {
-                response = await http.PostAsJsonAsync($"api/SalesOrderItems/PostSalesOrderItem", SalesOrderItem);
+                response = await http.PostAsJsonAsync("api/SalesOrderItems/PostSalesOrderItem", SalesOrderItem);
             }
             else
             {

@@ -181,9 +181,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
 
             builder.OpenComponent<MudTd>(6);
             builder.AddComponentParameter(7, "DataLabel", "Order Quantity");
-            // The quantity is boxed to object so the AddContent overload that formats the value is
-            // used.
-            builder.AddAttribute(8, "ChildContent", (RenderFragment)(td => td.AddContent(0, (object)context.OrderQuantity)));
+            builder.AddAttribute(8, "ChildContent", (RenderFragment)(td => td.AddContent(0, context.OrderQuantity)));
             builder.CloseComponent();
 
             builder.OpenComponent<MudTd>(9);
@@ -223,7 +221,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
         {
             _items = new List<BreadcrumbItem>
             {
-                new BreadcrumbItem("Itineray Plan", $"/ItinerayPlan"),
+                new BreadcrumbItem("Itineray Plan", "/ItinerayPlan"),
                 new BreadcrumbItem("Itinerary Tracker", $"/ItinerayPlan/ItineraryTracker/{ItinerayPlanId}"),
                 new BreadcrumbItem("Sales Order", $"/ItinerayPlan/ItineraryTracker/SalesOrder/{ItineraryTrackerId}?ItinerayPlanId={ItinerayPlanId}"),
                 new BreadcrumbItem("Sales Order Item", null, disabled: true),
@@ -256,7 +254,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
         {
             var parameters = new DialogParameters<MudDialogComponent>();
             parameters.Add(x => x.ContentText, "Do you really want to delete these records? This process cannot be undone.");
-            parameters.Add(x => x.ButtonText, $"Delete");
+            parameters.Add(x => x.ButtonText, "Delete");
             parameters.Add(x => x.Color, Color.Error);
             var options = new DialogOptions { CloseOnEscapeKey = true, CloseButton = true, MaxWidth = MaxWidth.ExtraSmall, Position = DialogPosition.TopCenter };
             var result = await DialogService.Show<MudDialogComponent>("Delete", parameters, options).Result;

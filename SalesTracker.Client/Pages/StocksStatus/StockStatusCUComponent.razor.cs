@@ -61,10 +61,7 @@ namespace SalesTracker.Client.Pages.StocksStatus
                                     foreach (var brand in ProductBrands)
                                     {
                                         itemsBuilder.OpenComponent<MudSelectItem<Guid?>>(21);
-                                        // The cast to Guid? keeps the item value type the same as
-                                        // MudSelect<Guid?>. Without it, the generic item type
-                                        // would not match the select.
-                                        itemsBuilder.AddComponentParameter(22, "Value", (Guid?)brand.Id);
+                                        itemsBuilder.AddComponentParameter(22, "Value", brand.Id);
                                         itemsBuilder.AddAttribute(23, "ChildContent", (RenderFragment)(textBuilder =>
                                         {
                                             textBuilder.AddContent(24, brand.Brand);
@@ -93,7 +90,7 @@ namespace SalesTracker.Client.Pages.StocksStatus
                                     foreach (var productSub in ProductSubs)
                                     {
                                         itemsBuilder.OpenComponent<MudSelectItem<Guid?>>(36);
-                                        itemsBuilder.AddComponentParameter(37, "Value", (Guid?)productSub.Id);
+                                        itemsBuilder.AddComponentParameter(37, "Value", productSub.Id);
                                         itemsBuilder.AddAttribute(38, "ChildContent", (RenderFragment)(textBuilder =>
                                         {
                                             // Each ProductSub must arrive with its Product
