@@ -22,10 +22,7 @@ namespace SalesTracker.Controller.API
         [HttpGet]
         public async Task<ActionResult<IEnumerable<PaymentTerm>>> GetPaymentTerms()
         {
-            var items = await _context.PaymentTerms.Where(x => x.isActive).ToListAsync();
-
-
-            return items;
+            return await _context.PaymentTerms.Where(x => x.isActive).ToListAsync();
         }
 
         [HttpGet]

@@ -28,7 +28,7 @@ namespace SalesTracker.Controller.API
             // plans, and of each plan only its active visits, orders, items and stock rows; EF Core
             // applies a collection's filter, set on its first Include, to every chain through it.
             // An empty list comes back when no plan matches.
-            var itineraryPlans = await _context.ItineraryPlans
+            return await _context.ItineraryPlans
             .Include(s => s.ItineraryTrackers.Where(x => x.isActive))
                 .ThenInclude(s => s.StocksStatus.Where(x => x.isActive))
                 .ThenInclude(s => s.ProductSub)
@@ -51,7 +51,6 @@ namespace SalesTracker.Controller.API
             .Where(x => x.isActive)
             .Include(s => s.ItineraryTrackers)
             .ToListAsync();
-            return itineraryPlans;
         }
     }
 }

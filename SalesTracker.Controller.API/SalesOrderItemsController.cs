@@ -19,12 +19,10 @@ namespace SalesTracker.Controller.API
         [HttpGet]
         public async Task<ActionResult<IEnumerable<SalesOrderItem>>> GetSalesOrderItems(Guid? SalesOrderId)
         {
-            var dataList = await _context.SalesOrderItems
+            return await _context.SalesOrderItems
                 .Include(s => s.ProductSub).ThenInclude(s => s.Product)
                 .Where(x => x.isActive && (SalesOrderId == null || x.SalesOrderId == SalesOrderId))
                 .ToListAsync();
-
-            return dataList;
         }
 
         [HttpGet]

@@ -19,12 +19,10 @@ namespace SalesTracker.Controller.API
         [HttpGet]
         public async Task<ActionResult<IEnumerable<SalesOrder>>> GetSalesOrders(Guid? ItineraryTrackerId)
         {
-            var dataList = await _context.SalesOrders
+            return await _context.SalesOrders
                 .Include(s => s.PaymentTerms)
                 .Where(x => x.isActive && (ItineraryTrackerId == null || x.ItineraryTrackerId == ItineraryTrackerId))
                 .ToListAsync();
-
-            return dataList;
         }
 
         [HttpGet]
