@@ -40,7 +40,7 @@ namespace SalesTracker.Client.Layout
             builder.AddComponentParameter(2, "IsDarkMode", _isDarkMode);
             // The callback writes the theme provider's dark-mode change back into _isDarkMode.
             // Because the receiver is this component, the change also triggers a re-render, so the
-            // parameter passed on line 33 stays in step with the provider.
+            // IsDarkMode parameter above stays in step with the provider.
             builder.AddComponentParameter(3, "IsDarkModeChanged", EventCallback.Factory.Create<bool>(this, value => _isDarkMode = value));
             builder.CloseComponent();
             builder.AddMarkupContent(4, "\r\n");
