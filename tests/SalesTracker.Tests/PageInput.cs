@@ -30,10 +30,11 @@ namespace SalesTracker.Tests
             => cut.FindAll("button").First(x => x.TextContent.Trim() == text).Click();
 
         /// <summary>
-        /// Clicks a button (0 for the first) in the table row that shows the text.
+        /// Clicks a button (0 for the first) in the table row that shows the text. Finding and
+        /// clicking run together, so a reload that lands in between cannot leave a stale button.
         /// </summary>
         public static void PressInRow(this IRenderedComponent<IComponent> cut, string text, int button)
-            => cut.FindAll("tr").Single(x => x.TextContent.Contains(text)).QuerySelectorAll("button")[button].Click();
+            => cut.InvokeAsync(() => cut.FindAll("tr").Single(x => x.TextContent.Contains(text)).QuerySelectorAll("button")[button].Click()).Wait();
 
         /// <summary>
         /// The messages the snackbar shows.

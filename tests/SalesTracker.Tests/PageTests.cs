@@ -278,7 +278,7 @@ namespace SalesTracker.Tests
             page.FindAll("tr").Single(x => x.TextContent.Contains(_name)).QuerySelector("button[title='Start Trip']")!.Click();
             // A browser's click lands on the Start button that was there before the typed reading
             // re-rendered the dialog, so that button must stay the same one.
-            var start = dialogs.Find("button[type=submit]").GetAttribute("blazor:onclick");
+            var start = dialogs.WaitForElement("button[type=submit]").GetAttribute("blazor:onclick");
             dialogs.Number("Odometer Reading", 1200);
             Assert.Equal(start, dialogs.Find("button[type=submit]").GetAttribute("blazor:onclick"));
             dialogs.Find("button[type=submit]").Click();
