@@ -32,14 +32,14 @@ namespace SalesTracker.Controller.API
                 .Where(x => x.isActive)
                     .ToListAsync();
 
-            foreach (var i in items)
+            foreach (var itineraryTracker in items)
             {
-                i.Branch.Customer.Branches = null;
-                i.Branch.Customer.CustomerType.Customers = null;
+                itineraryTracker.Branch.Customer.Branches = null;
+                itineraryTracker.Branch.Customer.CustomerType.Customers = null;
 
-                i.Branch.ShippingLocation.Branches = null;
+                itineraryTracker.Branch.ShippingLocation.Branches = null;
 
-                i.ItineraryPlan.ItineraryTrackers = null;
+                itineraryTracker.ItineraryPlan.ItineraryTrackers = null;
             }
 
             if (ItineraryPlanId != null)
@@ -104,9 +104,9 @@ namespace SalesTracker.Controller.API
         [HttpPost]
         public async Task<ActionResult<ItineraryTracker>> PostItineraryTrackers(List<ItineraryTracker> itineraryTrackers)
         {
-            foreach (var i in itineraryTrackers)
+            foreach (var itineraryTracker in itineraryTrackers)
             {
-                _context.ItineraryTrackers.Add(i);                
+                _context.ItineraryTrackers.Add(itineraryTracker);                
             }
             await _context.SaveChangesAsync();
 
