@@ -159,8 +159,6 @@ namespace SalesTracker.Client.Pages.SaleOrders
         {
             AddCell(builder, "Payment Term", cell => cell.AddContent(0, context.PaymentTerms.Term));
             AddCell(builder, "Negotiated Margine", cell => cell.AddContent(0, context.NegotiatedMargin));
-            // A missing delivery date is shown as the short date of default(DateTime), not left
-            // blank.
             AddCell(builder, "Delivery Expected Date", cell => cell.AddContent(0, context.DeliveryExpectedDate?.ToShortDateString()));
             AddCell(builder, "Action", cell =>
             {
