@@ -85,9 +85,9 @@ namespace SalesTracker.Client.Pages.Branches
             // Only a confirmed dialog deletes; escape or the close button count as canceled.
             if (!result.Canceled)
             {
-                var deleteresponse = await http.DeleteAsync($"/api/branches/DeleteBranch?id={branch.Id}");
+                var response = await http.DeleteAsync($"/api/branches/DeleteBranch?id={branch.Id}");
                 // The notice follows the status the delete response carries.
-                SnackBar.AddDeleteResult(deleteresponse);
+                SnackBar.AddDeleteResult(response);
 
                 await Initialized();
             }

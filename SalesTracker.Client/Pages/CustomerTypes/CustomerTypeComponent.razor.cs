@@ -75,9 +75,9 @@ namespace SalesTracker.Client.Pages.CustomerTypes
 
             var dialog = DialogService.Show<MudDialogComponent>("Delete", parameters, options);
             // Waits until the dialog closes; Escape and the close button both count as cancelled.
-            var state = await dialog.Result;
+            var result = await dialog.Result;
 
-            if (!state!.Canceled)
+            if (!result.Canceled)
             {
                 var response = await http.DeleteAsync($"/api/CustomerTypes/DeleteCustomerType?id={customerType.Id}");
 

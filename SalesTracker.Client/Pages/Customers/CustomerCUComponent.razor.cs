@@ -174,15 +174,15 @@ public class CustomerCUComponent : ComponentBase
                 {
                     // Create sends POST. Edit sends PUT with the customer's Id in the query
                     // string.
-                    HttpResponseMessage responseHttp;
+                    HttpResponseMessage response;
                     if (_isEditMode is false){
-                        responseHttp = await http.PostAsJsonAsync("api/customers/PostCustomer", Customer);
+                        response = await http.PostAsJsonAsync("api/customers/PostCustomer", Customer);
                     }
                     else
                     {
-                        responseHttp = await http.PutAsJsonAsync($"api/customers/PutCustomer?Id={Customer.Id}",Customer);
+                        response = await http.PutAsJsonAsync($"api/customers/PutCustomer?Id={Customer.Id}",Customer);
                     }
-                    if (!responseHttp.IsSuccessStatusCode)
+                    if (!response.IsSuccessStatusCode)
                     {
                         SnackBar.Add("Save failed!", Severity.Error);
                         return;

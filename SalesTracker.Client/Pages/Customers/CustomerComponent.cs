@@ -260,9 +260,9 @@ namespace SalesTracker.Client.Pages.Customers
             // Waits for the user's choice; anything other than a cancelled result, such as the
             // confirm button, goes ahead with the delete.
             var dialog = DialogService.Show<MudDialogComponent>("Delete", parameters, options);
-            var resultResponse = await dialog.Result;
+            var result = await dialog.Result;
 
-            if (!resultResponse.Canceled)
+            if (!result.Canceled)
             {
                 // The message follows the status the server returns.
                 var response = await http.DeleteAsync($"/api/Customers/DeleteCustomer?id={customer.Id}");

@@ -124,19 +124,19 @@ namespace SalesTracker.Client.Pages.ProductBrands
         {
             // Create sends the entity without an id. Edit passes Id in the query string as well as
             // in the body.
-            HttpResponseMessage result;
+            HttpResponseMessage response;
             if (_isEditMode == false)
             {
-                result = await http.PostAsJsonAsync("api/ProductBrands/PostProductBrand",ProductBrand);
+                response = await http.PostAsJsonAsync("api/ProductBrands/PostProductBrand",ProductBrand);
             }
             else
             {
-                result = await http.PutAsJsonAsync($"api/ProductBrands/PutProductBrand?Id={ProductBrand.Id}", ProductBrand);
+                response = await http.PutAsJsonAsync($"api/ProductBrands/PutProductBrand?Id={ProductBrand.Id}", ProductBrand);
             }
 
             // The dialog closes with an OK result only when the server saved the brand, so the
             // page reloads after a save; a refused one keeps the dialog open.
-            if (!result.IsSuccessStatusCode)
+            if (!response.IsSuccessStatusCode)
             {
                 SnackBar.Add("Save failed!", Severity.Error);
                 return;

@@ -244,7 +244,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
         protected async Task Edit(Shared.Entities.ProductBrand productBrand)
         {
             this.ProductBrand = productBrand; //assigning to property
-            _isEditMode = true; //mark as edit edit
+            _isEditMode = true; //mark as edit mode
 
             var parameters = new DialogParameters<ProductBrandCUComponent>
             {

@@ -241,11 +241,11 @@ namespace SalesTracker.Client.Pages.ProductSubs
                 Position = DialogPosition.TopCenter
             };
 
-            var dialog = DialogService.ShowAsync<ProductSubCUComponent>("New", parameters, options);
-            var result = await dialog;
+            var dialog = await DialogService.ShowAsync<ProductSubCUComponent>("New", parameters, options);
+            var result = await dialog.Result;
             // The list reloads only when the dialog closes without cancel. Escape counts as a
             // cancel, since CloseOnEscapeKey is on.
-            if (!(await result.Result).Canceled)
+            if (!result.Canceled)
             {
                 await Initialized();
             }
@@ -276,11 +276,10 @@ namespace SalesTracker.Client.Pages.ProductSubs
                 Position = DialogPosition.TopCenter
             };
 
-            var dialog = DialogService.ShowAsync<ProductSubCUComponent>("Edit", parameters, options);
-            var result = await dialog;
+            var dialog = await DialogService.ShowAsync<ProductSubCUComponent>("Edit", parameters, options);
             // Once the dialog closes, saved or cancelled, the whole list is fetched again, so rows
             // reflect the server state rather than the edited object.
-            await result.Result;
+            await dialog.Result;
             await Initialized();
             StateHasChanged();
 

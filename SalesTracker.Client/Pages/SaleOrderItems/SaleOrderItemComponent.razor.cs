@@ -303,7 +303,7 @@ namespace SalesTracker.Client.Pages.SaleOrderItems
 
             // The list is reloaded after the dialog confirms, and after a cancelled edit, whose
             // dialog changed the row in place; after a cancelled New it stays as it was.
-            if (!result!.Canceled || _isEditMode)
+            if (!result.Canceled || _isEditMode)
             {
                 await Initialized();
             }

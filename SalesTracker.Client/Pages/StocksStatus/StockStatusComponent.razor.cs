@@ -272,7 +272,7 @@ public class StockStatusComponent : ComponentBase
         // Waits until the dialog closes. Escape and the close button both count as cancelled.
         var result = await DialogService.Show<MudDialogComponent>("Delete", parameters, options).Result;
 
-        if (!result!.Canceled)
+        if (!result.Canceled)
         {
             var response = await http.DeleteAsync($"/api/StocksStatus/DeleteStockStatus?id={stockStatus.Id}");
             SnackBar.AddDeleteResult(response);
