@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using SalesTracker.Client.Services;
+using SalesTracker.Shared.Entities;
 
 namespace SalesTracker.Client.Pages.ProductBrands
 {
@@ -27,9 +28,9 @@ namespace SalesTracker.Client.Pages.ProductBrands
         public bool _isEditMode { get; set; } = false;
 
         [Parameter]
-        public SalesTracker.Shared.Entities.ProductBrand ProductBrand { get; set; } = new SalesTracker.Shared.Entities.ProductBrand();
+        public ProductBrand ProductBrand { get; set; } = new ProductBrand();
 
-        public List<SalesTracker.Shared.Entities.ProductSub> ProductSubs { get; set; }
+        public List<ProductSub> ProductSubs { get; set; }
 
         [Inject]
         private LoaderService LoaderService { get; set; }

@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using SalesTracker.Client.Pages.Component;
 using SalesTracker.Client.Services;
+using SalesTracker.Shared.Entities;
 
 namespace SalesTracker.Client.Pages.ProductBrands
 {
@@ -23,8 +24,8 @@ namespace SalesTracker.Client.Pages.ProductBrands
         /// </summary>
         public bool _isEditMode;
         public bool _isCreateMode;
-        public SalesTracker.Shared.Entities.ProductBrand ProductBrand { get; set; } = new SalesTracker.Shared.Entities.ProductBrand();
-        public List<Shared.Entities.ProductBrand> ProductBrands { get; set; }
+        public ProductBrand ProductBrand { get; set; } = new ProductBrand();
+        public List<ProductBrand> ProductBrands { get; set; }
 
         [Inject]
         private LoaderService LoaderService { get; set; }
@@ -102,7 +103,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
                         paper.AddAttribute(12, "Variant", Variant.Filled);
                         // The new brand is a fresh empty entity each click, so a cancelled create
                         // never leaves half-typed values behind for the next one.
-                        paper.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ProductBrandCU(new SalesTracker.Shared.Entities.ProductBrand())));
+                        paper.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ProductBrandCU(new ProductBrand())));
                         paper.AddAttribute(14, "StartIcon", Icons.Material.Filled.Add);
                         paper.AddAttribute(15, "Color", Color.Primary);
                         paper.AddAttribute(16, "Size", Size.Small);
@@ -129,7 +130,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
                     item.AddAttribute(6, "Elevation", 0);
                     item.AddAttribute(7, "ChildContent", (RenderFragment)(paper =>
                     {
-                        paper.OpenComponent<MudTable<SalesTracker.Shared.Entities.ProductBrand>>(8);
+                        paper.OpenComponent<MudTable<ProductBrand>>(8);
                         paper.AddAttribute(9, "Elevation", 0);
                         // ProductBrands is null until the first GET completes; the table renders
                         // with no rows in that window.
@@ -148,7 +149,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
                         }));
                         // RenderFragment<T> is built once per item; the lambda captures that item
                         // as brand, so each row's buttons act on their own entity.
-                        paper.AddAttribute(18, "RowTemplate", (RenderFragment<SalesTracker.Shared.Entities.ProductBrand>)(brand => row =>
+                        paper.AddAttribute(18, "RowTemplate", (RenderFragment<ProductBrand>)(brand => row =>
                         {
                             row.OpenComponent<MudTd>(19);
                             row.AddAttribute(20, "DataLabel", "Brand");
@@ -205,7 +206,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
         { 
             // GetFromJsonAsync throws on a non-success status code, so a failed load surfaces as
             // an unhandled exception rather than an empty list.
-            ProductBrands = await http.GetFromJsonAsync<List<Shared.Entities.ProductBrand>>("/api/ProductBrands/GetProductBrands"); // Retrieve data from API
+            ProductBrands = await http.GetFromJsonAsync<List<ProductBrand>>("/api/ProductBrands/GetProductBrands"); // Retrieve data from API
             // Needed when called from the dialog and delete handlers after their awaits finish, so
             // the reloaded list is drawn.
             this.StateHasChanged(); //Trigger re-render
@@ -215,7 +216,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
         /// Create handler: the caller supplies a new entity, and edit mode is forced off so the
         /// dialog posts instead of puts.
         /// </summary>
-        protected async Task ProductBrandCU(SalesTracker.Shared.Entities.ProductBrand productBrand)
+        protected async Task ProductBrandCU(ProductBrand productBrand)
         {
             _isEditMode = false; //mark as create mode
 
@@ -241,7 +242,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
             this.StateHasChanged();
         }
 
-        protected async Task Edit(Shared.Entities.ProductBrand productBrand)
+        protected async Task Edit(ProductBrand productBrand)
         {
             this.ProductBrand = productBrand; //assigning to property
             _isEditMode = true; //mark as edit mode
@@ -265,7 +266,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
             this.StateHasChanged();
         }
 
-        protected async Task Delete(Shared.Entities.ProductBrand productBrand)
+        protected async Task Delete(ProductBrand productBrand)
         {
             var parameters = new DialogParameters<MudDialogComponent>
             {
@@ -300,7 +301,7 @@ namespace SalesTracker.Client.Pages.ProductBrands
         /// </summary>
         protected void ReturnBack()
         {
-            ProductBrand = new SalesTracker.Shared.Entities.ProductBrand();
+            ProductBrand = new ProductBrand();
 
             _isEditMode = false;
             _isCreateMode = false;

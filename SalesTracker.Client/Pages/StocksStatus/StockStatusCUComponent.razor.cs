@@ -292,6 +292,6 @@ namespace SalesTracker.Client.Pages.StocksStatus
         /// same instance.
         /// </summary>
         [Parameter]
-        public global::SalesTracker.Shared.Entities.StockStatus StockStatus { get; set; } = new();
+        public StockStatus StockStatus { get; set; } = new();
     }
 }
