@@ -286,7 +286,6 @@ namespace SalesTracker.Client.Pages.Cities
         {
             Countries = await http.GetFromJsonAsync<List<Country>>("/api/Countries/GetCountries");
 
-
             // StateHasChanged is needed here because the reload is also called from dialog
             // handlers, after their own awaits. This makes sure the refreshed tree is rendered as
             // soon as it is assigned.

@@ -153,7 +153,6 @@ namespace SalesTracker.Client.Pages.ItineraryTrackers
             // body, which would then reach the table as its Items.
             Branches = await http.GetFromJsonAsync<List<Branch>>("/api/Branches/GetBranches");
 
-
             // Forces a re-render once the list arrives so the table shows the loaded rows.
             StateHasChanged();
 

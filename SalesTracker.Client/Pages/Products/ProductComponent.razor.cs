@@ -45,7 +45,6 @@ namespace SalesTracker.Client.Pages.Products
             // items.
             Products = await http.GetFromJsonAsync<List<Product>>("/api/Products/GetProducts");
 
-
             StateHasChanged();
         }
 
